@@ -1,0 +1,10 @@
+namespace QNetwork.Protocol.FTP
+{
+    /// <summary>
+    /// One reply the FTP server sends.
+    /// </summary>
+    public class CQFTPResponse
+    {
+
+    }
+}

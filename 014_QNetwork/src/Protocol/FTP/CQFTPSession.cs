@@ -1,0 +1,10 @@
+namespace QNetwork.Protocol.FTP
+{
+    /// <summary>
+    /// One FTP client connection.
+    /// </summary>
+    public class CQFTPSession
+    {
+
+    }
+}

@@ -1,0 +1,10 @@
+namespace QNetwork.Protocol.FTP
+{
+    /// <summary>
+    /// One entry of a directory listing.
+    /// </summary>
+    public class CQFtpProcess_ListData
+    {
+
+    }
+}

@@ -1,0 +1,10 @@
+namespace QNetwork.Protocol.RTP
+{
+    /// <summary>
+    /// One RTP packet handed to a parser.
+    /// </summary>
+    public class CQRTPPacket
+    {
+
+    }
+}
