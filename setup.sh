@@ -4,7 +4,7 @@
 set -e
 cd "$(dirname "$0")"
 export DEBIAN_FRONTEND=noninteractive
-PKGS="mono-complete xvfb xauth mariadb-server libsqlite3-0"
+PKGS="mono-complete xvfb xauth mariadb-server libsqlite3-0 gcc"
 if ! dpkg -s $PKGS >/dev/null 2>&1; then
     apt-get update -q
     apt-get install -y -q $PKGS

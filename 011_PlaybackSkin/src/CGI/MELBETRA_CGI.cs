@@ -81,6 +81,7 @@ namespace PlaybackSkin.CGI
                 // IP is pasted into the URL as-is, so a "host:port" form also works.
                 System.Uri uri = new Uri("http://" + IP + "/cgi-bin/supervisor/Time.cgi?action=get");
                 HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(uri);
+                request.Timeout = request.ReadWriteTimeout = TimeOut;
                 request.Credentials = new NetworkCredential(UserName, Password);
 
                 response = (HttpWebResponse)request.GetResponse();
