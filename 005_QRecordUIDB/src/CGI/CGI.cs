@@ -141,6 +141,7 @@ namespace QRecordUIDB.CGI
                     // Trimmed before the check, so trailing blank lines do not affect the status
                     // test.
                     returncontent = sr.ReadToEnd().Trim();
+                    sr.Close();
                     // On a non-OK answer returncontent still holds the full reply, so callers that
                     // ignore the result can still parse it.
                     if (!CheckCGIResultIsOK(returncontent))
@@ -254,12 +255,14 @@ namespace QRecordUIDB.CGI
             {
                 var data = src.Remove(0, src.IndexOf(item) + (item).Length + 1);
                 int enterpos = data.IndexOf("\n");
-                // The check is > 0, so an empty value or a value on the last line with no trailing
-                // newline always gives false.
                 if (enterpos > 0)
                 {
                     data = data.Remove(enterpos, data.Length - enterpos);
 
+                    ret = data.Contains(value);
+                }
+                else if (enterpos < 0)
+                {
                     ret = data.Contains(value);
                 }
             }

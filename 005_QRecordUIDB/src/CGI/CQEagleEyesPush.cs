@@ -52,6 +52,8 @@ namespace QRecordUIDB.CGI
                 Stream resStream = response.GetResponseStream();
                 var sr = new StreamReader(resStream);
                 var msg = sr.ReadToEnd();
+                sr.Close();
+                response.Close();
 
                 // Empty lines are dropped, and the key is taken only when exactly three lines
                 // remain; otherwise key stays "" and the method still returns true.
@@ -181,6 +183,8 @@ namespace QRecordUIDB.CGI
                 Stream resStream = response.GetResponseStream();
                 var sr = new StreamReader(resStream);
                 var msg = sr.ReadToEnd();
+                sr.Close();
+                response.Close();
                 Trace.WriteLine(msg);
 
             }

@@ -23,7 +23,7 @@ namespace QRecordUIDB.CGI
         public bool GetTirgger(out QRecordUIDB.Define.Cache.CQCameraTriggerCache data)
         {
             var ret = true;
-            data = new Define.Cache.CQCameraTriggerCache();
+            data = new QRecordUIDB.Define.Cache.CQCameraTriggerCache();
 
             {
                 //先取得現有相機支援的Trigger

@@ -51,6 +51,7 @@ namespace QRecordUIDB.CGI
                     data.Write(buffer, 0, bytesRead);
 
                 } while (bytesRead != 0);
+                s.Close();
                 data.Position = 0;
 
 
@@ -99,9 +100,7 @@ namespace QRecordUIDB.CGI
                         {
                             Trace.WriteLine("");
                         }
-                        // fquality.ToString() follows the current culture, so 0.6 can be written
-                        // as "0,6".
-                        HTTP_Post("http://" + IP + ":" + Port.ToString() + "/cgi-bin/user/Config.cgi", "action=set&Media.Profiles.Profile" + profileindex + ".VideoEncoderConfiguration.Encoding=" + encoding + "&Media.Profiles.Profile" + profileindex + ".VideoEncoderConfiguration.Resolution.Width=" + resolutions[0] + "&Media.Profiles.Profile" + profileindex + ".VideoEncoderConfiguration.Resolution.Height=" + resolutions[1] + "&Media.Profiles.Profile" + profileindex + ".VideoEncoderConfiguration.Quality=" + fquality.ToString() + "&Media.Profiles.Profile" + profileindex + ".VideoEncoderConfiguration.RateControl.FrameRateLimit=" + framerate.ToString() + "&Media.Profiles.Profile" + profileindex + ".VideoEncoderConfiguration.RateControl.BitrateLimit=" + maxbitrate.ToString(), ref returnstr);
+                        HTTP_Post("http://" + IP + ":" + Port.ToString() + "/cgi-bin/user/Config.cgi", "action=set&Media.Profiles.Profile" + profileindex + ".VideoEncoderConfiguration.Encoding=" + encoding + "&Media.Profiles.Profile" + profileindex + ".VideoEncoderConfiguration.Resolution.Width=" + resolutions[0] + "&Media.Profiles.Profile" + profileindex + ".VideoEncoderConfiguration.Resolution.Height=" + resolutions[1] + "&Media.Profiles.Profile" + profileindex + ".VideoEncoderConfiguration.Quality=" + fquality.ToString(System.Globalization.CultureInfo.InvariantCulture) + "&Media.Profiles.Profile" + profileindex + ".VideoEncoderConfiguration.RateControl.FrameRateLimit=" + framerate.ToString() + "&Media.Profiles.Profile" + profileindex + ".VideoEncoderConfiguration.RateControl.BitrateLimit=" + maxbitrate.ToString(), ref returnstr);
                     }
                     break;
                 case QRecordUIDB.Define.Cache.CQCameraInfoCache.VideoTypes.Melbetra_Resolution:
@@ -367,9 +366,7 @@ namespace QRecordUIDB.CGI
                                         }
                                         else
                                         {
-                                            // A non-numeric frame-rate limit falls back to 3000,
-                                            // unlike the 30 used on the resolution path.
-                                            data.FrameRate = 3000;
+                                            data.FrameRate = 30;
                                         }
                                     }
                                 }
