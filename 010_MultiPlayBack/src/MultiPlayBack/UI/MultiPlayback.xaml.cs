@@ -425,10 +425,7 @@ namespace MultiPlayBack.UI
                                 avc2avi.AVCs.Add(f);
                             }
 
-                            // Replace changes every "avc" in the whole path, not only the
-                            // extension, so a folder or device name with "avc" in it is also
-                            // changed.
-                            avc2avi.OutputAVI = m_CurrentExportData.DeviceList[i].DownloadFile.Replace("avc", "avi");
+                            avc2avi.OutputAVI = Path.ChangeExtension(m_CurrentExportData.DeviceList[i].DownloadFile, ".avi");
 
 
                             var avc2avi_2 = new AVC2AVI_Interop.AVC2AVI();
@@ -935,8 +932,8 @@ namespace MultiPlayBack.UI
                     case PlaybackTargets.MELBETRA_Storage:
                         {
                             m_DB.GetAllDevice(out devices);
-                            devices.RemoveAll(x => !(x.DeviceType == IPDevice.DeviceTypes.MELBETRA
-                                     | x.DeviceType == IPDevice.DeviceTypes.EEC2002
+                            devices.RemoveAll(x => !(x.DeviceType == IPDevice.DeviceTypes.NVR
+                                     | x.DeviceType == IPDevice.DeviceTypes.DVR
                                      ));
                             break;
                         }
@@ -1452,12 +1449,16 @@ namespace MultiPlayBack.UI
                                         }
                                     }
 
-                                    // Layout choice: 1 selected uses Area1, 2–4 use Area4, and
-                                    // more than 4 use Area9. With none selected, the layout stays
-                                    // as it is.
+                                    // Layout choice: 1 selected uses Area1, 2–4 use Area4, 5–9
+                                    // use Area9 and more than 9 use Area16. With none selected, the
+                                    // layout stays as it is.
                                     if (m_TemplateSearchList.Count == 1)
                                     {
                                         ui_ocx.ChangeArea(MultiPlayBackControl.AreaTypes.Area1, false);
+                                    }
+                                    else if (m_TemplateSearchList.Count > 9)
+                                    {
+                                        ui_ocx.ChangeArea(MultiPlayBackControl.AreaTypes.Area16, false);
                                     }
                                     else if (m_TemplateSearchList.Count > 4)
                                     {
@@ -1507,6 +1508,10 @@ namespace MultiPlayBack.UI
                                     {
                                         ui_ocx.ChangeArea(MultiPlayBackControl.AreaTypes.Area1, false);
                                     }
+                                    else if (m_TemplateSearchList.Count > 9)
+                                    {
+                                        ui_ocx.ChangeArea(MultiPlayBackControl.AreaTypes.Area16, false);
+                                    }
                                     else if (m_TemplateSearchList.Count > 4)
                                     {
                                         ui_ocx.ChangeArea(MultiPlayBackControl.AreaTypes.Area9, false);
@@ -1554,6 +1559,10 @@ namespace MultiPlayBack.UI
                         if (m_TemplateSearchList.Count == 1)
                         {
                             ui_ocx.ChangeArea(MultiPlayBackControl.AreaTypes.Area1, true);
+                        }
+                        else if (m_TemplateSearchList.Count > 9)
+                        {
+                            ui_ocx.ChangeArea(MultiPlayBackControl.AreaTypes.Area16, true);
                         }
                         else if (m_TemplateSearchList.Count > 4)
                         {
@@ -2362,9 +2371,9 @@ namespace MultiPlayBack.UI
             if (m_MultiPlayBackUIData.ShowTimeSpan.ContainsKey(data))
             {
                 TimeSpan ts = m_MultiPlayBackUIData.ShowTimeSpan[data];
-                foreach (var dataa in m_ManagerPlayback.Values)
+                foreach (var dataa in m_MultiPlayBackUIData.TimelineList)
                 {
-                    dataa.Timeline.ShowDuration = ts;
+                    dataa.ShowDuration = ts;
                 }
 
                 if (m_MultiPlayBackUIData.MilestoneScales.ContainsKey(ts))
