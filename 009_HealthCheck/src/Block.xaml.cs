@@ -18,6 +18,7 @@ namespace HealthCheck
         int Id; //DB Device_ID
         public int Chs;
         private string Stat;
+        private Brush StatBackground;
 
         BrushConverter BrushConvert;
         public List<Border> ListBorder;
@@ -76,6 +77,7 @@ namespace HealthCheck
                     panelTop.Background = (Brush)BrushConvert.ConvertFrom("#FF000000");
                     break;
             }
+            StatBackground = panelTop.Background;
 
 
 
@@ -265,7 +267,7 @@ namespace HealthCheck
                         for (int j = 0; j < strSubHdd.Length; j++)
                         {
                             if (j > 0) strHddInfo += ",";
-                            if (strSubHdd[j].Contains("SIZE")) strSubHdd[j] = strSubHdd[j].Replace("0GB", "unKnown");
+                            if (strSubHdd[j].Contains("SIZE") && Convert.ToDouble(strSubHdd[j].Split('=')[1].Replace("GB", "")) == 0) strSubHdd[j] = strSubHdd[j].Split('=')[0] + "=unKnown";
                             strHddInfo += strSubHdd[j];
                         }
                     }
@@ -281,14 +283,14 @@ namespace HealthCheck
 
         private void panelTop_MouseEnter(object sender, MouseEventArgs e)
         {
-            if (Stat != "Offline" && sender is StackPanel)
-                (sender as StackPanel).Background = (Brush)BrushConvert.ConvertFrom("#FF424242");
+            if (Stat != "Offline" && sender is DockPanel)
+                (sender as DockPanel).Background = (Brush)BrushConvert.ConvertFrom("#FF424242");
         }
 
         private void panelTop_MouseLeave(object sender, MouseEventArgs e)
         {
-            if (Stat != "Offline" && sender is StackPanel)
-                (sender as StackPanel).Background = (Brush)BrushConvert.ConvertFrom("#FF333333");
+            if (Stat != "Offline" && sender is DockPanel)
+                (sender as DockPanel).Background = StatBackground;
         }
 
         private void panelTop_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)

@@ -60,6 +60,7 @@ namespace HealthCheck
         {
             panelLoading.Visibility = Visibility.Collapsed;
             ChannelRecords = channelRecords;
+            panel.Children.Clear();
 
             foreach (var chData in ChannelRecords)
             {
