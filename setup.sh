@@ -17,6 +17,10 @@ if ! mysqladmin ping >/dev/null 2>&1; then
     (service mariadb start || /etc/init.d/mariadb start) >/dev/null
 fi
 for i in $(seq 30); do mysqladmin ping >/dev/null 2>&1 && break; sleep 1; done
+# --fresh (CI) starts from an empty database, so that rows left by earlier runs change no result.
+if [ "$1" = "--fresh" ]; then
+    mysql -u root -e "DROP DATABASE IF EXISTS avm600system"
+fi
 mysql -u root <<SQL
 CREATE DATABASE IF NOT EXISTS avm600system;
 CREATE USER IF NOT EXISTS '$DB_USER'@'localhost' IDENTIFIED BY '$DB_PASS';

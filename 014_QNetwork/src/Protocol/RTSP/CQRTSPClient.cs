@@ -1,0 +1,10 @@
+namespace QNetwork.Protocol.RTSP
+{
+    /// <summary>
+    /// An RTSP client connection to a source.
+    /// </summary>
+    public class CQRTSPClient
+    {
+
+    }
+}

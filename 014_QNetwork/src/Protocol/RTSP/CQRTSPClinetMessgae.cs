@@ -1,0 +1,10 @@
+namespace QNetwork.Protocol.RTSP
+{
+    /// <summary>
+    /// A status message of a CQRTSPClient.
+    /// </summary>
+    public class CQRTSPClinetMessgae
+    {
+
+    }
+}
