@@ -136,7 +136,7 @@ namespace TalraLix
         public AdvNewPlayer(string[] arr)
         {
             // Arguments: [0] is the screen index. When more than two are given, [1] is the area
-            // id, [2] the device id and [3] the group id. Optional after that: [4] user id, [5]
+            // id and [2] the device id. Optional after that: [3] group id, [4] user id, [5]
             // full-screen flag, [6] NVR id, [7] window position "x,y,w,h", [8] video-wall monitor
             // ids.
             if (arr.Length != 0)
@@ -147,7 +147,7 @@ namespace TalraLix
                 {
                     strCurrentAreaId = arr[1];
                     strCurrentDeviceId = arr[2];
-                    strCurrentGroupId = arr[3];
+                    if (arr.Length > 3) strCurrentGroupId = arr[3];
                     if (arr.Length > 4) strUserId_ = arr[4];
                     if (arr.Length > 5) bIsFull_ = Convert.ToBoolean(arr[5]);
                     if (arr.Length > 6) iNVRid = Convert.ToInt32(arr[6]);
@@ -339,7 +339,7 @@ namespace TalraLix
         {
             #region // Direct to private_device and avMediaServer table to get device information
             string strCmd = String.Format(
-                                          "SELECT A.device_name, A.device_args, B.device_id, C.DeviceId, C.SourceUserId, C.SourceUserPw, C.SourcePort, C.SourceIp, C.ScaledSourceCh, D.device_group_id, D.is_NVR, D.best_quality, D.high_quality, D.middle_quality, D.remote_quality " +
+                                          "SELECT A.device_name, A.device_args, B.device_id, C.DeviceId, C.SourceUserId, C.SourceUserPw, C.SourcePort, C.SourceIp, C.SourceCh, C.ScaledSourceCh, D.device_group_id, D.is_NVR, D.best_quality, D.high_quality, D.middle_quality, D.remote_quality " +
                                           "FROM privilege_device AS A " +
                                           "LEFT JOIN privilege_device_additional AS B " +
                                           "ON A.device_id = B.device_id " +

@@ -11,6 +11,7 @@ using MjpegProcessor;
 using System.IO;
 using System.Reflection;
 using System.Configuration;
+using TalraLix;
 
 namespace FixedMonitor
 {

@@ -45,8 +45,10 @@ namespace FixedMonitor
             {
                 iScreenId = Convert.ToInt32(arr[0]);
                 iLayoutSettingId_ = Convert.ToInt32(arr[1]);
-                strUserId_ = arr[2];
-                bIsRemote_ = Convert.ToBoolean(arr[3]);
+                if (arr.Length > 2)
+                    strUserId_ = arr[2];
+                if (arr.Length > 3)
+                    bIsRemote_ = Convert.ToBoolean(arr[3]);
 
                 // Scale arrays and the direct-camera table are filled before the form loads,
                 // because Load starts the work that reads them.
@@ -234,11 +236,11 @@ namespace FixedMonitor
             {
                 for (int y = 0; y < tlpLive.ColumnCount; y++)
                 {
-                    // iP walks every cell and indexes the setting arrays. iA advances only for
-                    // cells not marked "1" and indexes addIns.
+                    // iP walks every cell and indexes the setting arrays and addIns, which holds
+                    // one add-in per cell. iA advances only for cells not marked "1".
                     if (arrDisplaytype[iP] != "1")
                     {
-                        IAMCCtrlAddIn v = addIns[iA];
+                        IAMCCtrlAddIn v = addIns[iP];
 
                         v.SetScaleView(Convert.ToInt32(arrScaleIndex[iP]));
                         v.SetDrag(0);
@@ -275,7 +277,7 @@ namespace FixedMonitor
                         ThreadPool.QueueUserWorkItem(state =>
                         {
                             DoPlayStreaming(state);
-                        }, new object[] { addIns[iA], dtPersent, iA, Convert.ToInt32(arrScaleNum[iP]) });
+                        }, new object[] { addIns[iP], dtPersent, iA, Convert.ToInt32(arrScaleNum[iP]) });
 
                         iA++;
                     }
@@ -378,7 +380,7 @@ namespace FixedMonitor
                                 if (Convert.ToInt32(row["is_NVR"]) == 1)
                                 {
                                     // "/ch3" gives 3. On an NVR a channel of 0 is not set.
-                                    iCH = Convert.ToInt32(row["ScaledSourceCh"].ToString().Replace("/ch", ""));
+                                    iCH = Convert.ToInt32(r["ScaledSourceCh"].ToString().Replace("/ch", ""));
                                     if (iCH > 0)
                                         v.SetSingleChannel(i, iCH);
 
@@ -396,7 +398,7 @@ namespace FixedMonitor
                                 // set even when it is 0.
                                 if (Convert.ToInt32(row["is_DVR"]) == 1)
                                 {
-                                    iCH = Convert.ToInt32(row["ScaledSourceCh"].ToString().Replace("/ch", ""));
+                                    iCH = Convert.ToInt32(r["ScaledSourceCh"].ToString().Replace("/ch", ""));
                                     v.SetSingleChannel(i, iCH);
                                 }
 

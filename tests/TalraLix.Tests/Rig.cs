@@ -1,0 +1,216 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using AxVideoDecoderLib;
+using DataAccessLibrary;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Loopback camera stand-in on 127.0.0.1: Video.cgi streams 32x24 MJPEG frames (none while
+/// Dead), Login.cgi answers Supervisor-Covert-Unlock=OFF, every request path is logged.
+/// </summary>
+public sealed class Camera : IDisposable
+{
+    private readonly TcpListener m_Listener = new TcpListener(IPAddress.Loopback, 0);
+    public readonly ConcurrentQueue<string> Log = new ConcurrentQueue<string>();
+    public readonly int Port;
+    public volatile bool Dead;
+    private volatile bool m_Closed;
+    private static readonly byte[] Jpeg = MakeJpeg();
+
+    public Camera(bool bDead = false)
+    {
+        Dead = bDead;
+        m_Listener.Start();
+        Port = ((IPEndPoint)m_Listener.LocalEndpoint).Port;
+        new Thread(Accept) { IsBackground = true }.Start();
+    }
+
+    public bool Saw(string strPart) { return Log.Any(p => p.Contains(strPart)); }
+
+    private static byte[] MakeJpeg()
+    {
+        using (Bitmap bmp = new Bitmap(32, 24))
+        using (MemoryStream ms = new MemoryStream())
+        {
+            bmp.Save(ms, ImageFormat.Jpeg);
+            return ms.ToArray();
+        }
+    }
+
+    private void Accept()
+    {
+        try
+        {
+            while (!m_Closed)
+            {
+                TcpClient client = m_Listener.AcceptTcpClient();
+                new Thread(() => Serve(client)) { IsBackground = true }.Start();
+            }
+        }
+        catch (Exception) { }
+    }
+
+    private void Serve(TcpClient client)
+    {
+        using (client)
+        {
+            try
+            {
+                NetworkStream s = client.GetStream();
+                StreamReader reader = new StreamReader(s, Encoding.ASCII);
+                string strPath = reader.ReadLine().Split(' ')[1];
+                while (!string.IsNullOrEmpty(reader.ReadLine())) { }
+                Log.Enqueue(strPath);
+                if (strPath.Contains("Video.cgi"))
+                {
+                    Write(s, "HTTP/1.0 200 OK\r\nContent-Type: multipart/x-mixed-replace; boundary=frame\r\n\r\n");
+                    for (int i = 0; i < 300 && !m_Closed; i++)
+                    {
+                        if (!Dead)
+                        {
+                            Write(s, "--frame\r\nContent-Type: image/jpeg\r\nContent-Length: " + Jpeg.Length + "\r\n\r\n");
+                            s.Write(Jpeg, 0, Jpeg.Length);
+                            Write(s, "\r\n");
+                        }
+                        Thread.Sleep(100);
+                    }
+                }
+                else
+                {
+                    string strBody = strPath.Contains("Login.cgi") ? "Supervisor-Covert-Unlock=OFF\n" : "OK\n";
+                    Write(s, "HTTP/1.0 200 OK\r\nContent-Type: text/plain\r\nContent-Length: " + strBody.Length + "\r\n\r\n" + strBody);
+                }
+            }
+            catch (Exception) { }
+        }
+    }
+
+    private static void Write(Stream s, string str)
+    {
+        byte[] data = Encoding.ASCII.GetBytes(str);
+        s.Write(data, 0, data.Length);
+    }
+
+    public void Dispose()
+    {
+        m_Closed = true;
+        m_Listener.Stop();
+    }
+}
+
+/// <summary>
+/// Rows of the tests in MariaDB (ids "tlx..."), three cameras, and a working folder holding
+/// TalraLix.exe with its config (MonitorEvent on) as the current directory.
+/// </summary>
+public sealed class Rig : IDisposable
+{
+    public readonly Camera Cam = new Camera();
+    public readonly Camera DeadCam = new Camera(true);
+    public readonly Camera Recorder = new Camera();
+    public readonly MySQL_DataAccess Da = new MySQL_DataAccess();
+
+    public Rig()
+    {
+        // One stand-in serves several cameras: allow more than two connections to it.
+        ServicePointManager.DefaultConnectionLimit = 32;
+        string strBin = AppDomain.CurrentDomain.BaseDirectory;
+        while (!File.Exists(Path.Combine(strBin, "bin", "TalraLix.exe.config")))
+            strBin = Path.GetDirectoryName(strBin.TrimEnd('/', '\\'));
+        strBin = Path.Combine(strBin, "bin");
+        string strWork = Path.Combine(Path.GetTempPath(), "TalraLix.Tests");
+        Directory.CreateDirectory(strWork);
+        File.Copy(Path.Combine(strBin, "TalraLix.exe"), Path.Combine(strWork, "TalraLix.exe"), true);
+        File.WriteAllText(Path.Combine(strWork, "TalraLix.exe.config"), File.ReadAllText(Path.Combine(strBin, "TalraLix.exe.config"))
+            .Replace("key=\"MonitorEvent\" value=\"false\"", "key=\"MonitorEvent\" value=\"true\""));
+        Environment.CurrentDirectory = strWork;
+
+        Clean();
+        Sql("INSERT INTO privilege_device_group (device_group_id, is_NVR, device_channels, best_quality, high_quality, middle_quality, remote_quality) VALUES ('tlxg',0,1,'Q1','Q2','Q3','Q4'),('tlxn',1,2,'','','','')");
+        Sql("INSERT INTO privilege_device (device_id, device_name, device_args, device_group_id) VALUES ('tlx1','Lobby',NULL,'tlxg'),('tlx2','Yard','ResolutionIndependent','tlxg'),('tlx3','Gate','','tlxg'),('tlx4','Dead','','tlxg'),('tlxr0','Recorder','','tlxn'),('tlxr1','Rec 1','','tlxn'),('tlxr2','Rec 2','','tlxn')");
+        Sql("INSERT INTO privilege_device_additional (device_id) SELECT device_id FROM privilege_device WHERE device_id LIKE 'tlx%'");
+        Sql("INSERT INTO avmediaserver (DeviceId, SourceIp, SourcePort, SourceUserId, SourceUserPw, SourceCh) VALUES ('tlx1','127.0.0.1',@p0,'admin','pw','/ch1'),('tlx2','127.0.0.1',@p0,'admin','pw','/ch1'),('tlx3','127.0.0.1',@p0,'admin','pw','/ch1')," +
+            "('tlx4','127.0.0.1',@p1,'admin','pw','/ch1'),('tlxr0','127.0.0.1',@p2,'admin','pw','/ch0'),('tlxr1','127.0.0.1',@p2,'admin','pw','/ch1'),('tlxr2','127.0.0.1',@p2,'admin','pw','/ch2')", Cam.Port, DeadCam.Port, Recorder.Port);
+        Sql("INSERT INTO privilege_device_area_mapping (area_id, device_id) VALUES ('tlx5','tlx1'),('tlx5','tlx2'),('tlx5','tlx3'),('tlx6','tlx1'),('tlx6','tlx2'),('tlx6','tlx4')");
+        Sql("INSERT INTO nvr_setting (nvr_id, play_path) VALUES ('9107','2,1')");
+        Sql("INSERT INTO nvr_camera_mapping (nvr_id, device_id) VALUES ('9107','tlx1'),('9107','0'),('9107','tlx3')");
+        Sql("INSERT INTO privilege_controller_user (user_controller_id, emap_pos) VALUES ('tlxu','1,2,3,4')");
+    }
+
+    public void Sql(string strSql, params object[] values) { Da.GetInfoData(strSql, values); }
+
+    public string Scalar(string strSql) { return Da.GetInfoData(strSql).Tables[0].Rows[0][0].ToString(); }
+
+    public void Select(string strHover = "0", string strPtz = "0", string strDevice = "0", string strPreset = "0", string strArea = "0")
+    {
+        Sql("UPDATE selections SET mousehover=@p0, ptz=@p1, deviceid=@p2, presetid=@p3, areaid=@p4", strHover, strPtz, strDevice, strPreset, strArea);
+    }
+
+    private void Clean()
+    {
+        Sql("DELETE FROM privilege_device_group WHERE device_group_id LIKE 'tlx%'");
+        foreach (string strTable in new[] { "privilege_device", "privilege_device_additional", "privilege_device_area_mapping", "av_status_log" })
+            Sql("DELETE FROM " + strTable + " WHERE device_id LIKE 'tlx%'");
+        Sql("DELETE FROM avmediaserver WHERE DeviceId LIKE 'tlx%'");
+        Sql("DELETE FROM nvr_setting WHERE nvr_id = '9107'");
+        Sql("DELETE FROM nvr_camera_mapping WHERE nvr_id = '9107'");
+        Sql("DELETE FROM privilege_controller_user WHERE user_controller_id = 'tlxu'");
+        Select();
+    }
+
+    public void Dispose()
+    {
+        Clean();
+        Cam.Dispose();
+        DeadCam.Dispose();
+        Recorder.Dispose();
+    }
+
+    /// <summary>
+    /// Pumps the UI thread until the condition holds or ms pass.
+    /// </summary>
+    public static bool Until(Func<bool> condition, int ms = 15000)
+    {
+        Stopwatch sw = Stopwatch.StartNew();
+        while (sw.ElapsedMilliseconds < ms)
+        {
+            Application.DoEvents();
+            if (condition())
+                return true;
+            Thread.Sleep(20);
+        }
+        return condition();
+    }
+
+    public static IEnumerable<Control> All(Control parent)
+    {
+        foreach (Control c in parent.Controls)
+        {
+            yield return c;
+            foreach (Control child in All(c))
+                yield return child;
+        }
+    }
+
+    public static List<AxVideoDecoderObj> Decoders(Form f)
+    {
+        return All(f).OfType<AxVideoDecoderObj>().Where(d => !d.IsDisposed).ToList();
+    }
+
+    public static string Calls(AxVideoDecoderObj d)
+    {
+        lock (d.Calls)
+            return string.Join(";", d.Calls);
+    }
+}
