@@ -8,7 +8,7 @@ namespace TalraLix
     /// State for one decoder-based cell: the device's own row, an optional backup row, and the
     /// panel and decoder object that show it.
     /// </summary>
-    public class ChannelVDPlay
+    public class ChannelVDPlay : IDisposable
     { 
         public string strDeviceId { get; set; }
         public string strDeviceBackupId { get; set; }
@@ -32,6 +32,19 @@ namespace TalraLix
         public Uri uRTSPPath { get; set; }
         public bool bIsPause { get; set; }
         public bool bCoverNeedShowLive { get; set; }
+
+        /// <summary>
+        /// Disposes the decoder, which also takes it off its panel; DVObj is then null, the mark of
+        /// a closed cell.
+        /// </summary>
+        public void Dispose()
+        {
+            if (DVObj != null)
+            {
+                DVObj.Dispose();
+                DVObj = null;
+            }
+        }
     }
 
     public class Proxy

@@ -126,6 +126,11 @@ namespace AdvSeqControlBarPage
             // The string has no spaces, so the space split in DoStartBlockLiveProcess keeps it as
             // one argument.
             strRet = string.Format("{0},{1},{2},{3}", iScreenX.ToString(), iScreenY.ToString(), iScreenH.ToString(), iScreenW.ToString());
+            // DoPlayTargetBlock places the shown viewer on the same rectangle.
+            iViewX = iScreenX;
+            iViewY = iScreenY;
+            iViewWidth = iScreenH;
+            iViewHeight = iScreenW;
 
             Debug.WriteLine(string.Format("Sequence Screen Info: {0}", strRet));
 
@@ -281,8 +286,8 @@ namespace AdvSeqControlBarPage
             int iValIndex = iBlockNum;
             int iValIndexAux = iBlockNum + 1;
 
-            // Index 5 wraps to 0, so the block after the last of six is the first.
-            if (iValIndexAux == 6)
+            // The index after the last block wraps to 0, so the block after the last is the first.
+            if (iValIndexAux == arrBlockName.Length)
                 iValIndexAux = 0;
 
             // Each viewer is asked to close its main window. An exception is only logged, so the
@@ -319,7 +324,7 @@ namespace AdvSeqControlBarPage
 
         private void DoSetDefaultBlockLiveProcess()
         {
-            DoPlayTargetBlock(0, iViewHeight, iViewWidth);
+            DoPlayTargetBlock(0, iViewWidth, iViewHeight);
         }
 
         private void DoCheckProcessIsReady()
@@ -391,8 +396,8 @@ namespace AdvSeqControlBarPage
 
         private void tSequence_Tick(object sender, EventArgs e)
         {
-            // Wraps after index 5, so the cycle covers six blocks.
-            if (iCurrentBlock == 6)
+            // Wraps after the last block, so the cycle covers every block.
+            if (iCurrentBlock == arrBlockName.Length)
             {
                 iCurrentBlock = 0;
             }

@@ -17,6 +17,7 @@ using System.IO;
 using System.Diagnostics;
 using System.Timers;
 using CMS.Utility;
+using TalraLix;
 namespace AdvSeqControlBarPage
 {
     public class SequenceBarPage : Form
@@ -519,7 +520,6 @@ namespace AdvSeqControlBarPage
                         else
                             strStreamingType = "TCP";
                     }
-                    ConnectionType_ = strStreamingType;
                     vdobj.get_SetTransferMethod(0, strStreamingType);
                     vdobj.get_SetReceiveBufferSize(0, 0, 819200);
                     vdobj.get_SetTimeout(0, 1, 6000);
@@ -771,13 +771,13 @@ namespace AdvSeqControlBarPage
                     // highlighted. If no tile matches, all tiles are white.
                     if (cvp.strDeviceId == strCurrentHover)
                     {
-                        cvp.DVObj.Margin = new Padding(3);
+                        cvp.pVD.Padding = new Padding(3);
                         cvp.pVD.BackColor = Color.Red;
                     }
                     else
                     {
                         cvp.pVD.BackColor = Color.White;
-                        cvp.DVObj.Margin = new Padding(0);
+                        cvp.pVD.Padding = new Padding(0);
                     }
                 }
             });
@@ -1313,9 +1313,12 @@ namespace AdvSeqControlBarPage
 
 
             // Attached after positioning, so the initial placement is not written back to the
-            // database.
-            this.Move += new EventHandler(SequenceBarPage_Move);
-            this.Resize += new EventHandler(SequenceBarPage_Resize);
+            // database. Only windowed mode saves its position; full mode keeps it cleared.
+            if (!bIsFull_)
+            {
+                this.Move += new EventHandler(SequenceBarPage_Move);
+                this.Resize += new EventHandler(SequenceBarPage_Resize);
+            }
             
             // Started only in Load, so the form handle exists when the first poll marshals border
             // changes.
@@ -1427,6 +1430,8 @@ namespace AdvSeqControlBarPage
             UIThreadWork(this, () =>
             {
                 cvdp.Dispose();
+                lock (syncRoot)
+                    lstVDChannelPlay.Remove(cvdp);
             });
         }
 
