@@ -17,13 +17,11 @@ namespace PlayBack
     /// </summary>
     public class QRecordCGI
     {
-        public Exception CGIError { get; set; }
+        private const int TimeOut = 6000;
 
         public String Account { get; set; }
 
         public String Password { get; set; }
-
-        public int TimeOut { get; set; }
 
         public String IP { get; set; }
 
@@ -37,7 +35,6 @@ namespace PlayBack
         #region Initial
         public QRecordCGI()
         {
-            TimeOut = 6000;
             Account = Password = "admin";
         }
         #endregion
@@ -55,7 +52,6 @@ namespace PlayBack
             catch (Exception ex)
             {
                 Trace.WriteLine("QRecordCGI GetDeviceList " + ex.Message);
-                CGIError = ex;
             }
             return false;
         }
@@ -73,7 +69,6 @@ namespace PlayBack
             catch (Exception ex)
             {
                 Trace.WriteLine("QRecordCGI SearchRecordByDay " + ex.Message);
-                CGIError = ex;
             }
             return false;
         }

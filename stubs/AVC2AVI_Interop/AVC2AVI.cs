@@ -30,8 +30,8 @@ namespace AVC2AVI_Interop
         public event Progress1Delegate OnProgress1;
 
         /// <summary>
-        /// card names the caption file of the original; no caption is written here, and timeout
-        /// is not needed for a plain join.
+        /// card names a caption file; no caption is written here, and timeout is not needed for a
+        /// plain join.
         /// </summary>
         public bool TransfomeAVI_NoOSD(CQAVITestODS data, string card, TimeSpan timeout)
         {

@@ -15,14 +15,6 @@ namespace AxMelbetraMediaControlLib
 {
     public class _IAMCCtrlEvents_OnLButtonUpEvent
     {
-        public _IAMCCtrlEvents_OnLButtonUpEvent(int x, int y)
-        {
-            this.x = x;
-            this.y = y;
-        }
-
-        public int x;
-        public int y;
     }
 
     public class _IAMCCtrlEvents_OnPlaybackInfoEvent
@@ -39,11 +31,6 @@ namespace AxMelbetraMediaControlLib
 
     public class _IAMCCtrlEvents_OnDownloadInfoEvent
     {
-        public _IAMCCtrlEvents_OnDownloadInfoEvent(string info)
-        {
-            this.info = info;
-        }
-
         public string info;
     }
 
@@ -223,7 +210,7 @@ namespace AxMelbetraMediaControlLib
                 Invalidate();
                 if (OnLButtonUp != null)
                 {
-                    OnLButtonUp(this, new _IAMCCtrlEvents_OnLButtonUpEvent(e.X, e.Y));
+                    OnLButtonUp(this, new _IAMCCtrlEvents_OnLButtonUpEvent());
                 }
             }
         }

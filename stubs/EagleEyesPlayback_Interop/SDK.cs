@@ -8,7 +8,6 @@ namespace EagleEyesPlayback_Interop.SDK
     {
         public ushort wYear;
         public ushort wMonth;
-        public ushort wDayOfWeek;
         public ushort wDay;
         public ushort wHour;
         public ushort wMinute;
@@ -26,7 +25,6 @@ namespace EagleEyesPlayback_Interop.SDK
             }
             wYear = (ushort)time.Year;
             wMonth = (ushort)time.Month;
-            wDayOfWeek = (ushort)time.DayOfWeek;
             wDay = (ushort)time.Day;
             wHour = (ushort)time.Hour;
             wMinute = (ushort)time.Minute;

@@ -13,7 +13,6 @@ namespace EagleEyesPlayback_Interop
 {
     public class CQPlaybackErrorArgs : EventArgs
     {
-        public string Message { get; set; }
     }
 
     public class CQPlaybackChangeEventArgs : EventArgs
@@ -84,7 +83,7 @@ namespace EagleEyesPlayback_Interop
                 StopTimer();
                 if (String.IsNullOrEmpty(IP) || EndTime <= BeginTime)
                 {
-                    ThreadPool.QueueUserWorkItem(o => Raise(OnPlaybackError, new CQPlaybackErrorArgs { Message = "No record data" }));
+                    ThreadPool.QueueUserWorkItem(o => Raise(OnPlaybackError, new CQPlaybackErrorArgs()));
                     return;
                 }
                 m_CurrentTime = BeginTime;

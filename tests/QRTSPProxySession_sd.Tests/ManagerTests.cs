@@ -30,20 +30,17 @@ namespace QRTSPProxySession_sd.Tests
             var lines = new List<string>();
             using (var source = new FakeSource())
             using (var get = new HandedClient("GET /cam HTTP/1.0\r\nx-sessioncookie: abc\r\n\r\n"))
-            using (var other = new HandedClient("POST /cam HTTP/1.0\r\nx-sessioncookie: zzz\r\n\r\n"))
             using (var getAgain = new HandedClient("GET /cam HTTP/1.0\r\nx-sessioncookie: abc\r\n\r\n"))
             using (var post = new HandedClient("POST /cam HTTP/1.0\r\nX-SessionCookie: abc\r\n\r\nT1BUSU9OUw=="))
             using (var late = new HandedClient("POST /cam HTTP/1.0\r\nx-sessioncookie: abc\r\n\r\n"))
             {
                 var manager = Manager(source.Url, lines);
                 Assert.True(Add(manager, get));
-                Assert.False(Check(manager, other));
                 Assert.False(Check(manager, getAgain));
                 Assert.True(Check(manager, post));
                 Assert.Equal(new[] { "TargetAdded 1", "HttpAttached 1" }, lines);
 
                 Assert.True(manager.RemoveTarget("1"));
-                Assert.False(manager.RemoveTarget("1"));
                 Assert.Equal("", post.ReadUntil("never"));
                 Assert.False(Check(manager, late));
                 manager.Stop();

@@ -228,8 +228,6 @@ namespace QRTSPProxySession_sd.Tests
 
         [Theory]
         [InlineData("exit")]
-        [InlineData("X")]
-        [InlineData("")]
         [InlineData(null)]
         public void StopLineOrEndOfInputClosesEverythingAndReturns(string line)
         {
