@@ -52,7 +52,7 @@ public class FixedMonitorTests : IClassFixture<Rig>
     [Fact]
     public void J1_LayoutWall_OpensEachCameraCell()
     {
-        FixedVDPlayer f = Show(new FixedVDPlayer(new[] { "0", "9108", "9107" }));
+        FixedVDPlayer f = Show(new FixedVDPlayer(new[] { "0", "9408", "9490" }));
         try
         {
             // Areas 4,1,1,1: a 2x2 wall, area 0 a 2x2 sub-grid whose "0" cell shows vloss alone.
@@ -64,7 +64,7 @@ public class FixedMonitorTests : IClassFixture<Rig>
             Assert.NotNull(pEmpty.BackgroundImage);
             Assert.Empty(pEmpty.Controls);
 
-            Assert.Equal(new[] { "fm1", "fm2", "fm3", "fmr1", "fm4" }, Decoders(f).Select(d => d.Name).ToArray());
+            Assert.Equal(new[] { "9401", "9402", "9403", "9411", "9404" }, Decoders(f).Select(d => d.Name).ToArray());
             string strCalls = Calls(Decoders(f)[0]);
             Assert.Contains("get_SetSingleChannel(0,1)", strCalls);
             Assert.Contains("get_SetChannelTitle(0,Lobby)", strCalls);
@@ -72,7 +72,7 @@ public class FixedMonitorTests : IClassFixture<Rig>
             // The direct camera opens at its own address, not the mapped "localhost".
             Assert.EndsWith("get_LiveOpen(0,127.0.0.1," + rig.Cam.Port + ",admin,pw)", Calls(Decoders(f)[1]));
             // A full-screen start clears the stored position.
-            Assert.Equal("", rig.Scalar("SELECT layout_pos FROM privilege_controller_user WHERE user_controller_id='9107'"));
+            Assert.Equal("", rig.Scalar("SELECT layout_pos FROM privilege_controller_user WHERE user_controller_id='9490'"));
         }
         finally { Done(f); }
     }
@@ -80,23 +80,23 @@ public class FixedMonitorTests : IClassFixture<Rig>
     [Fact]
     public void J2_Selections_HoverFrameAndPtzPause()
     {
-        FixedVDPlayer f = Show(new FixedVDPlayer(new[] { "0", "9108", "9107" }));
+        FixedVDPlayer f = Show(new FixedVDPlayer(new[] { "0", "9408", "9490" }));
         try
         {
             AxVideoDecoderObj d1 = Decoders(f)[0];
             Control p3 = Decoders(f)[2].Parent;
-            rig.Select("fm3");
+            rig.Select("9403");
             Assert.True(Rig.Until(() => p3.BackColor == Color.Red));
             Assert.Equal(3, p3.Padding.All);
             Assert.Equal(Color.White, d1.Parent.BackColor);
 
-            rig.Select("fm3", "fm1");
+            rig.Select("9403", "9401");
             Assert.True(Rig.Until(() => d1.Parent.Controls.OfType<Label>().Any()));
             Assert.Equal("This device is being controlled.", d1.Parent.Controls.OfType<Label>().Single().Text);
             Assert.False(d1.Visible);
             Assert.EndsWith("get_LiveClose(0)", Calls(d1));
 
-            rig.Select("fm3", "0");
+            rig.Select("9403", "0");
             Assert.True(Rig.Until(() => !d1.Parent.Controls.OfType<Label>().Any()));
             Assert.True(d1.Visible);
             Assert.EndsWith("get_LiveOpen(0,127.0.0.1," + rig.Cam.Port + ",admin,pw)", Calls(d1));
@@ -107,7 +107,7 @@ public class FixedMonitorTests : IClassFixture<Rig>
     [Fact]
     public void J3_TooManyUsers_HidesDecoder()
     {
-        FixedVDPlayer f = Show(new FixedVDPlayer(new[] { "0", "9108", "9107" }));
+        FixedVDPlayer f = Show(new FixedVDPlayer(new[] { "0", "9408", "9490" }));
         try
         {
             AxVideoDecoderObj d = Decoders(f)[2];
@@ -125,22 +125,22 @@ public class FixedMonitorTests : IClassFixture<Rig>
     [Fact]
     public void J4_WindowedAndTVWall_Placement()
     {
-        FixedVDPlayer f = Show(new FixedVDPlayer(new[] { "0", "9108", "9107", "false", "false", "100,50,640,360" }));
+        FixedVDPlayer f = Show(new FixedVDPlayer(new[] { "0", "9408", "9490", "false", "false", "100,50,640,360" }));
         try
         {
             Assert.Equal(new Rectangle(100, 50, 640, 360), f.Bounds);
             f.Location = new Point(120, 60);
-            Assert.Equal("120,60,640,360", rig.Scalar("SELECT layout_pos FROM privilege_controller_user WHERE user_controller_id='9107'"));
+            Assert.Equal("120,60,640,360", rig.Scalar("SELECT layout_pos FROM privilege_controller_user WHERE user_controller_id='9490'"));
         }
         finally { Done(f); }
 
         // A TV wall takes the monitors' bounds and stores no position.
-        f = Show(new FixedVDPlayer(new[] { "0", "9108", "9107", "false", "false", "100,50,640,360", "0" }));
+        f = Show(new FixedVDPlayer(new[] { "0", "9408", "9490", "false", "false", "100,50,640,360", "0" }));
         try
         {
             Assert.Equal(Screen.AllScreens[0].Bounds.Left, f.Left);
             Assert.Equal(Screen.AllScreens[0].Bounds.Width, f.Width);
-            Assert.Equal("120,60,640,360", rig.Scalar("SELECT layout_pos FROM privilege_controller_user WHERE user_controller_id='9107'"));
+            Assert.Equal("120,60,640,360", rig.Scalar("SELECT layout_pos FROM privilege_controller_user WHERE user_controller_id='9490'"));
         }
         finally { Done(f); }
     }
@@ -148,7 +148,7 @@ public class FixedMonitorTests : IClassFixture<Rig>
     [Fact]
     public void J5_Close_ReleasesDecodersAndCloses()
     {
-        FixedVDPlayer f = Show(new FixedVDPlayer(new[] { "0", "9108", "9107" }));
+        FixedVDPlayer f = Show(new FixedVDPlayer(new[] { "0", "9408", "9490" }));
         List<AxVideoDecoderObj> lst = Decoders(f);
         f.Close();
         Assert.True(f.IsDisposed);
@@ -158,10 +158,10 @@ public class FixedMonitorTests : IClassFixture<Rig>
     [Fact]
     public void J6_FixedPlayer_TunesCamerasAndRestartsStalledStreams()
     {
-        FixedPlayer f = Show(new FixedPlayer(new[] { "0", "9108", "9107" }));
+        FixedPlayer f = Show(new FixedPlayer(new[] { "0", "9408", "9490" }));
         try
         {
-            Assert.Equal(new[] { "fm1", "", "fm2", "fm3", "fmr1", "fm4", "" },
+            Assert.Equal(new[] { "9401", "", "9402", "9403", "9411", "9404", "" },
                 Rig.All(f).OfType<Button>().Select(b => b.Name).ToArray());
             // 7 channels: level 3, 352x240 at LowFR 6; ResolutionIndependent names middle_quality.
             Assert.True(Rig.Until(() => rig.Cam.Count("Config.cgi") == 4));
@@ -182,7 +182,7 @@ public class FixedMonitorTests : IClassFixture<Rig>
         finally { Done(f); rig.Cam.Dead = false; }
 
         // Remote: every rate is 2.
-        f = Show(new FixedPlayer(new[] { "0", "9108", "9107", "true" }));
+        f = Show(new FixedPlayer(new[] { "0", "9408", "9490", "true" }));
         try
         {
             Assert.True(Rig.Until(() => rig.Cam.Count("Video.I0.Jpeg.Q3.Framerate=2") == 1));
@@ -225,9 +225,9 @@ public class FixedMonitorTests : IClassFixture<Rig>
     public void J7_LiveMonitor_OpensAddInCells()
     {
         // Two arguments are enough to build it.
-        Assert.Contains("Text=Pre-defined View", RunLiveMonitor("0 9109"));
+        Assert.Contains("Text=Pre-defined View", RunLiveMonitor("0 9409"));
 
-        string[] arrOut = RunLiveMonitor("0 9109 9107 false").Split('\n');
+        string[] arrOut = RunLiveMonitor("0 9409 9490 false").Split('\n');
         Assert.Equal("Text=Pre-defined View", arrOut[0]);
         Func<int, string> calls = i => arrOut.Single(l => l.StartsWith(i + "=")).Substring(2);
         // Cell 0 is skipped (live_type 1) and its add-in stays idle.

@@ -111,7 +111,7 @@ public sealed class Camera : IDisposable
 }
 
 /// <summary>
-/// Rows of the tests in MariaDB (ids "tlx..."), three cameras, and a working folder holding
+/// Rows of the tests in MariaDB (ids 9300-9399), three cameras, and a working folder holding
 /// TalraLix.exe with its config (MonitorEvent on) as the current directory.
 /// </summary>
 public sealed class Rig : IDisposable
@@ -137,15 +137,24 @@ public sealed class Rig : IDisposable
         Environment.CurrentDirectory = strWork;
 
         Clean();
-        Sql("INSERT INTO privilege_device_group (device_group_id, is_NVR, device_channels, best_quality, high_quality, middle_quality, remote_quality) VALUES ('tlxg',0,1,'Q1','Q2','Q3','Q4'),('tlxn',1,2,'','','','')");
-        Sql("INSERT INTO privilege_device (device_id, device_name, device_args, device_group_id) VALUES ('tlx1','Lobby',NULL,'tlxg'),('tlx2','Yard','ResolutionIndependent','tlxg'),('tlx3','Gate','','tlxg'),('tlx4','Dead','','tlxg'),('tlxr0','Recorder','','tlxn'),('tlxr1','Rec 1','','tlxn'),('tlxr2','Rec 2','','tlxn')");
-        Sql("INSERT INTO privilege_device_additional (device_id) SELECT device_id FROM privilege_device WHERE device_id LIKE 'tlx%'");
-        Sql("INSERT INTO avmediaserver (DeviceId, SourceIp, SourcePort, SourceUserId, SourceUserPw, SourceCh) VALUES ('tlx1','127.0.0.1',@p0,'admin','pw','/ch1'),('tlx2','127.0.0.1',@p0,'admin','pw','/ch1'),('tlx3','127.0.0.1',@p0,'admin','pw','/ch1')," +
-            "('tlx4','127.0.0.1',@p1,'admin','pw','/ch1'),('tlxr0','127.0.0.1',@p2,'admin','pw','/ch0'),('tlxr1','127.0.0.1',@p2,'admin','pw','/ch1'),('tlxr2','127.0.0.1',@p2,'admin','pw','/ch2')", Cam.Port, DeadCam.Port, Recorder.Port);
-        Sql("INSERT INTO privilege_device_area_mapping (area_id, device_id) VALUES ('tlx5','tlx1'),('tlx5','tlx2'),('tlx5','tlx3'),('tlx6','tlx1'),('tlx6','tlx2'),('tlx6','tlx4')");
-        Sql("INSERT INTO nvr_setting (nvr_id, play_path) VALUES ('9107','2,1')");
-        Sql("INSERT INTO nvr_camera_mapping (nvr_id, device_id) VALUES ('9107','tlx1'),('9107','0'),('9107','tlx3')");
-        Sql("INSERT INTO privilege_controller_user (user_controller_id, emap_pos) VALUES ('tlxu','1,2,3,4')");
+        // A failing insert leaves no rows behind: xunit disposes no fixture whose constructor threw.
+        try
+        {
+            Sql("INSERT INTO privilege_device_group (device_group_id, is_NVR, device_channels, best_quality, high_quality, middle_quality, remote_quality) VALUES ('9380',0,1,'Q1','Q2','Q3','Q4'),('9381',1,2,'','','','')");
+            Sql("INSERT INTO privilege_device (device_id, device_name, device_args, device_group_id) VALUES ('9301','Lobby',NULL,'9380'),('9302','Yard','ResolutionIndependent','9380'),('9303','Gate','','9380'),('9304','Dead','','9380'),('9310','Recorder','','9381'),('9311','Rec 1','','9381'),('9312','Rec 2','','9381')");
+            Sql("INSERT INTO privilege_device_additional (device_id) SELECT device_id FROM privilege_device WHERE device_id LIKE '93__'");
+            Sql("INSERT INTO avmediaserver (DeviceId, SourceIp, SourcePort, SourceUserId, SourceUserPw, SourceCh) VALUES ('9301','127.0.0.1',@p0,'admin','pw','/ch1'),('9302','127.0.0.1',@p0,'admin','pw','/ch1'),('9303','127.0.0.1',@p0,'admin','pw','/ch1')," +
+                "('9304','127.0.0.1',@p1,'admin','pw','/ch1'),('9310','127.0.0.1',@p2,'admin','pw','/ch0'),('9311','127.0.0.1',@p2,'admin','pw','/ch1'),('9312','127.0.0.1',@p2,'admin','pw','/ch2')", Cam.Port, DeadCam.Port, Recorder.Port);
+            Sql("INSERT INTO privilege_device_area_mapping (area_id, device_id) VALUES ('9355','9301'),('9355','9302'),('9355','9303'),('9356','9301'),('9356','9302'),('9356','9304')");
+            Sql("INSERT INTO nvr_setting (nvr_id, play_path) VALUES ('9370','2,1')");
+            Sql("INSERT INTO nvr_camera_mapping (nvr_id, device_id) VALUES ('9370','9301'),('9370','0'),('9370','9303')");
+            Sql("INSERT INTO privilege_controller_user (user_controller_id, emap_pos) VALUES ('9390','1,2,3,4')");
+        }
+        catch
+        {
+            Dispose();
+            throw;
+        }
     }
 
     public void Sql(string strSql, params object[] values) { Da.GetInfoData(strSql, values); }
@@ -159,13 +168,13 @@ public sealed class Rig : IDisposable
 
     private void Clean()
     {
-        Sql("DELETE FROM privilege_device_group WHERE device_group_id LIKE 'tlx%'");
+        Sql("DELETE FROM privilege_device_group WHERE device_group_id LIKE '93__'");
         foreach (string strTable in new[] { "privilege_device", "privilege_device_additional", "privilege_device_area_mapping", "av_status_log" })
-            Sql("DELETE FROM " + strTable + " WHERE device_id LIKE 'tlx%'");
-        Sql("DELETE FROM avmediaserver WHERE DeviceId LIKE 'tlx%'");
-        Sql("DELETE FROM nvr_setting WHERE nvr_id = '9107'");
-        Sql("DELETE FROM nvr_camera_mapping WHERE nvr_id = '9107'");
-        Sql("DELETE FROM privilege_controller_user WHERE user_controller_id = 'tlxu'");
+            Sql("DELETE FROM " + strTable + " WHERE device_id LIKE '93__'");
+        Sql("DELETE FROM avmediaserver WHERE DeviceId LIKE '93__'");
+        Sql("DELETE FROM nvr_setting WHERE nvr_id = '9370'");
+        Sql("DELETE FROM nvr_camera_mapping WHERE nvr_id = '9370'");
+        Sql("DELETE FROM privilege_controller_user WHERE user_controller_id = '9390'");
         Select();
     }
 

@@ -37,37 +37,37 @@ public class TalraLixTests : IClassFixture<Rig>
     [Fact]
     public void J1_AreaDeviceAndNvrLayout_OpenDecoders()
     {
-        AdvVDPlayer f = Show(new AdvVDPlayer(new[] { "0", "tlx5", "0", "0", "tlxu", "true" }));
+        AdvVDPlayer f = Show(new AdvVDPlayer(new[] { "0", "9355", "0", "0", "9390", "true" }));
         try
         {
             Assert.True(Rig.Until(() => Rig.Decoders(f).Count == 3));
-            string strCalls = Rig.Calls(Decoder(f, "tlx2"));
+            string strCalls = Rig.Calls(Decoder(f, "9302"));
             Assert.Contains("get_SetTransferMethod(0,TCP)", strCalls);
             Assert.Contains("get_SetSingleChannel(0,1)", strCalls);
             Assert.Contains("get_SetChannelTitle(0,Yard)", strCalls);
             Assert.EndsWith("get_LiveOpen(0,127.0.0.1," + rig.Cam.Port + ",admin,pw)", strCalls);
             Assert.True(rig.Cam.Saw("/cgi-bin/guest/Login.cgi"));
             // A full-screen start clears the stored position.
-            Assert.Equal("", rig.Scalar("SELECT emap_pos FROM privilege_controller_user WHERE user_controller_id='tlxu'"));
+            Assert.Equal("", rig.Scalar("SELECT emap_pos FROM privilege_controller_user WHERE user_controller_id='9390'"));
         }
         finally { Done(f); }
 
         // A whole recorder ("/ch0") opens each of its channels.
-        f = Show(new AdvVDPlayer(new[] { "0", "0", "tlxr0", "0", "tlxu", "true" }));
+        f = Show(new AdvVDPlayer(new[] { "0", "0", "9310", "0", "9390", "true" }));
         try
         {
             Assert.True(Rig.Until(() => Rig.Decoders(f).Count == 2));
-            Assert.Contains("get_SetSingleChannel(0,2)", Rig.Calls(Decoder(f, "tlxr2")));
-            Assert.Contains("get_LiveOpen(0,127.0.0.1," + rig.Recorder.Port, Rig.Calls(Decoder(f, "tlxr1")));
+            Assert.Contains("get_SetSingleChannel(0,2)", Rig.Calls(Decoder(f, "9312")));
+            Assert.Contains("get_LiveOpen(0,127.0.0.1," + rig.Recorder.Port, Rig.Calls(Decoder(f, "9311")));
         }
         finally { Done(f); }
 
-        // NVR layout "2,1": two areas give a 1x1 outer grid with the first area (tlx1 and an empty "0").
-        f = Show(new AdvVDPlayer(new[] { "0", "0", "0", "0", "tlxu", "true", "9107" }));
+        // NVR layout "2,1": two areas give a 1x1 outer grid with the first area (9301 and an empty "0").
+        f = Show(new AdvVDPlayer(new[] { "0", "0", "0", "0", "9390", "true", "9370" }));
         try
         {
             Assert.True(Rig.Until(() => Rig.Decoders(f).Count == 1));
-            Assert.Equal("tlx1", Rig.Decoders(f)[0].Name);
+            Assert.Equal("9301", Rig.Decoders(f)[0].Name);
             Assert.Equal(2, ((TableLayoutPanel)Rig.Decoders(f)[0].Parent.Parent).ColumnCount);
         }
         finally { Done(f); }
@@ -76,18 +76,18 @@ public class TalraLixTests : IClassFixture<Rig>
     [Fact]
     public void J2_Selections_HoverPtzAndPreset()
     {
-        AdvVDPlayer f = Show(new AdvVDPlayer(new[] { "0", "tlx5", "0", "0", "tlxu", "true" }));
+        AdvVDPlayer f = Show(new AdvVDPlayer(new[] { "0", "9355", "0", "0", "9390", "true" }));
         try
         {
             Assert.True(Rig.Until(() => Rig.Decoders(f).Count == 3));
-            Panel p2 = (Panel)Decoder(f, "tlx2").Parent;
-            rig.Select(strHover: "tlx2");
+            Panel p2 = (Panel)Decoder(f, "9302").Parent;
+            rig.Select(strHover: "9302");
             Assert.True(Rig.Until(() => p2.BackColor == Color.Red));
             Assert.Equal(3, p2.Padding.All);
-            Assert.Equal(Color.White, Decoder(f, "tlx1").Parent.BackColor);
+            Assert.Equal(Color.White, Decoder(f, "9301").Parent.BackColor);
 
-            AxVideoDecoderObj d1 = Decoder(f, "tlx1");
-            rig.Select(strPtz: "tlx1");
+            AxVideoDecoderObj d1 = Decoder(f, "9301");
+            rig.Select(strPtz: "9301");
             Assert.True(Rig.Until(() => d1.Parent.Controls.OfType<Label>().Any()));
             Assert.Equal("This device is being controlled.", d1.Parent.Controls.OfType<Label>().Single().Text);
             Assert.False(d1.Visible);
@@ -98,7 +98,7 @@ public class TalraLixTests : IClassFixture<Rig>
             Assert.True(d1.Visible);
             Assert.Equal(2, d1.Calls.Count(c => c.StartsWith("get_LiveOpen")));
 
-            rig.Select(strDevice: "tlx3", strPreset: "3");
+            rig.Select(strDevice: "9303", strPreset: "3");
             Assert.True(Rig.Until(() => rig.Cam.Saw("/cgi-bin/user/PTZ.cgi?action=set&Preset.Go=2")));
         }
         finally { Done(f); }
@@ -107,14 +107,14 @@ public class TalraLixTests : IClassFixture<Rig>
     [Fact]
     public void J3_NewStatusLogRow_ShowsItsDevice()
     {
-        rig.Sql("INSERT INTO av_status_log (device_id) VALUES ('tlx1')");
-        AdvVDPlayer f = Show(new AdvVDPlayer(new[] { "0", "tlx5", "0", "0", "tlxu", "true" }));
+        rig.Sql("INSERT INTO av_status_log (device_id) VALUES ('9301')");
+        AdvVDPlayer f = Show(new AdvVDPlayer(new[] { "0", "9355", "0", "0", "9390", "true" }));
         try
         {
             Assert.True(Rig.Until(() => Rig.Decoders(f).Count == 3));
             // Rows logged before the start are not followed.
-            rig.Sql("INSERT INTO av_status_log (device_id) VALUES ('tlx3')");
-            Assert.True(Rig.Until(() => Rig.Decoders(f).Count == 1 && Rig.Decoders(f)[0].Name == "tlx3"));
+            rig.Sql("INSERT INTO av_status_log (device_id) VALUES ('9303')");
+            Assert.True(Rig.Until(() => Rig.Decoders(f).Count == 1 && Rig.Decoders(f)[0].Name == "9303"));
         }
         finally { Done(f); }
     }
@@ -122,11 +122,11 @@ public class TalraLixTests : IClassFixture<Rig>
     [Fact]
     public void J4_TooManyUsers_HidesDecoder()
     {
-        AdvVDPlayer f = Show(new AdvVDPlayer(new[] { "0", "tlx5", "0", "0", "tlxu", "true" }));
+        AdvVDPlayer f = Show(new AdvVDPlayer(new[] { "0", "9355", "0", "0", "9390", "true" }));
         try
         {
             Assert.True(Rig.Until(() => Rig.Decoders(f).Count == 3));
-            AxVideoDecoderObj d = Decoder(f, "tlx1");
+            AxVideoDecoderObj d = Decoder(f, "9301");
             d.RaiseLiveInfo("Connected");
             Assert.True(d.Visible);
             d.RaiseLiveInfo("Too many user login");
@@ -139,21 +139,21 @@ public class TalraLixTests : IClassFixture<Rig>
     [Fact]
     public void J5_WindowedMove_SavesPosition_TvWallDoesNot()
     {
-        AdvVDPlayer f = Show(new AdvVDPlayer(new[] { "0", "tlx5", "0", "0", "tlxu", "false", "0", "30,40,400,300" }));
+        AdvVDPlayer f = Show(new AdvVDPlayer(new[] { "0", "9355", "0", "0", "9390", "false", "0", "30,40,400,300" }));
         try
         {
             Assert.Equal(new Size(400, 300), f.Size);
             f.Location = new Point(50, 60);
-            Assert.True(Rig.Until(() => rig.Scalar("SELECT emap_pos FROM privilege_controller_user WHERE user_controller_id='tlxu'") == "50,60,400,300", 2000));
+            Assert.True(Rig.Until(() => rig.Scalar("SELECT emap_pos FROM privilege_controller_user WHERE user_controller_id='9390'") == "50,60,400,300", 2000));
         }
         finally { Done(f); }
 
-        f = Show(new AdvVDPlayer(new[] { "0", "tlx5", "0", "0", "tlxu", "false", "0", "1,1,1,1", "0" }));
+        f = Show(new AdvVDPlayer(new[] { "0", "9355", "0", "0", "9390", "false", "0", "1,1,1,1", "0" }));
         try
         {
             Assert.Equal(Screen.AllScreens[0].Bounds.Width, f.Width);
             f.Location = new Point(70, 80);
-            Assert.Equal("50,60,400,300", rig.Scalar("SELECT emap_pos FROM privilege_controller_user WHERE user_controller_id='tlxu'"));
+            Assert.Equal("50,60,400,300", rig.Scalar("SELECT emap_pos FROM privilege_controller_user WHERE user_controller_id='9390'"));
         }
         finally { Done(f); }
     }
@@ -161,7 +161,7 @@ public class TalraLixTests : IClassFixture<Rig>
     [Fact]
     public void J6_Close_HidesAndReleasesDecoders()
     {
-        AdvVDPlayer f = Show(new AdvVDPlayer(new[] { "0", "tlx5", "0", "0", "tlxu", "true" }));
+        AdvVDPlayer f = Show(new AdvVDPlayer(new[] { "0", "9355", "0", "0", "9390", "true" }));
         Assert.True(Rig.Until(() => Rig.Decoders(f).Count == 3));
         f.Close();
         Assert.False(f.Visible);
@@ -173,26 +173,26 @@ public class TalraLixTests : IClassFixture<Rig>
     [Fact]
     public void J7_AdvNewPlayer_MjpegGridTuningAndStallRestart()
     {
-        AdvNewPlayer f = Show(new AdvNewPlayer(new[] { "0", "tlx6", "0", "0", "tlxu", "true" }));
+        AdvNewPlayer f = Show(new AdvNewPlayer(new[] { "0", "9356", "0", "0", "9390", "true" }));
         try
         {
-            Assert.Equal(new[] { "tlx1", "tlx2", "tlx4" }, Rig.All(f).OfType<Button>().Select(b => b.Name).OrderBy(n => n));
-            Button b1 = Rig.All(f).OfType<Button>().Single(b => b.Name == "tlx1");
+            Assert.Equal(new[] { "9301", "9302", "9304" }, Rig.All(f).OfType<Button>().Select(b => b.Name).OrderBy(n => n));
+            Button b1 = Rig.All(f).OfType<Button>().Single(b => b.Name == "9301");
             Assert.True(Rig.Until(() => b1.BackgroundImage != null && b1.BackgroundImage.Width == 32));
             Assert.True(Rig.Until(() => rig.Cam.Saw("Config.cgi?action=set&Media.Profiles.Profile4.VideoEncoderConfiguration.Encoding=JPEG&Media.Profiles.Profile4.VideoEncoderConfiguration.Resolution.Width=720&Media.Profiles.Profile4.VideoEncoderConfiguration.Resolution.Height=480&Media.Profiles.Profile4.VideoEncoderConfiguration.RateControl.FrameRateLimit=10")));
             Assert.True(Rig.Until(() => rig.Cam.Saw("Config.cgi?action=set&Video.I0.Jpeg.Q2.Framerate=10")));
             Assert.True(rig.Cam.Saw("Video.cgi?media=MJPEG&resolution=Q2"));
             // The dead camera's stream is restarted after a 5 s tick without frames; its cell keeps vloss.
             Assert.True(Rig.Until(() => rig.DeadCam.Log.Count(p => p.Contains("Video.cgi")) >= 2, 12000));
-            Assert.Equal(64, Rig.All(f).OfType<Button>().Single(b => b.Name == "tlx4").BackgroundImage.Width);
+            Assert.Equal(64, Rig.All(f).OfType<Button>().Single(b => b.Name == "9304").BackgroundImage.Width);
         }
         finally { f.DoStopAllChannel(); Done(f); }
 
         // Three arguments, a single device (S1, S2).
-        f = Show(new AdvNewPlayer(new[] { "0", "0", "tlx3" }));
+        f = Show(new AdvNewPlayer(new[] { "0", "0", "9303" }));
         try
         {
-            Assert.Equal("tlx3", Rig.All(f).OfType<Button>().Single().Name);
+            Assert.Equal("9303", Rig.All(f).OfType<Button>().Single().Name);
         }
         finally { f.DoStopAllChannel(); Done(f); }
     }
@@ -200,17 +200,17 @@ public class TalraLixTests : IClassFixture<Rig>
     [Fact]
     public void J8_LiveMonitor_ResetsSelections_AndFollowsArea()
     {
-        rig.Select(strDevice: "tlx9", strArea: "tlx9");
+        rig.Select(strDevice: "9359", strArea: "9359");
         LiveMonitor f = new LiveMonitor(new[] { "0" });
         try
         {
             Assert.Equal("0|0", rig.Scalar("SELECT CONCAT(areaid, '|', deviceid) FROM selections"));
             Show(f);
-            // Area "0" shows the devices of the whole database (other tests' rows too: at least 3 columns); then area tlx5, 2x2.
+            // Area "0" shows the devices of the whole database (other tests' rows too: at least 3 columns); then area 9355, 2x2.
             Assert.True(Rig.Until(() => f.Controls.OfType<TableLayoutPanel>().Single().ColumnCount >= 3));
-            rig.Select(strArea: "tlx5");
+            rig.Select(strArea: "9355");
             Assert.True(Rig.Until(() => f.Controls.OfType<TableLayoutPanel>().Single().ColumnCount == 2 && rig.Cam.Saw("Video.cgi?media=MJPEG&resolution=CIF")));
-            Assert.Equal(3, Rig.All(f).OfType<Button>().Count(b => b.Name.StartsWith("tlx")));
+            Assert.Equal(3, Rig.All(f).OfType<Button>().Count(b => b.Name.StartsWith("93")));
         }
         finally { f.DoStopAllChannel(); Done(f); }
     }
