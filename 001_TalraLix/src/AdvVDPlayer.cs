@@ -290,47 +290,41 @@ namespace TalraLix
 
         private bool GetCurrentSelections(out bool bNeedChangeHover, out int iShowHintIndex, out bool bNeedPresetCamera)
         {
-            bool bIsEnable = false;
             bNeedChangeHover = false;
             bNeedPresetCamera = false;
             iShowHintIndex = 0;
 
-            DataTable dt = da.GetInfoData("SELECT * FROM avmediaserver").Tables[0];
-            if (dt.Rows.Count >= 0)
+            // selections is read from the selection database, only its first row.
+            DataTable dt = da.GetRemoteInfoData("SELECT * FROM selections", strSelectionIp_, strSelectionPort_).Tables[0];
+            if (dt.Rows.Count > 0)
             {
-                bIsEnable = true;
-                // selections is read from the selection database, only its first row.
-                dt = da.GetRemoteInfoData("SELECT * FROM selections", strSelectionIp_, strSelectionPort_).Tables[0];
-                if (dt.Rows.Count > 0)
-                {
-                    DataRow dr = dt.Rows[0];
-                    strCurrentAreaId = dr["areaid"].ToString();
-                    strCurrentDeviceId = dr["deviceid"].ToString();
-                    strCurrentHoverDeviceId = dr["mousehover"].ToString();
-                    strCurrentPTZId = dr["ptz"].ToString();
-                    strCurrentPresetId = dr["presetid"].ToString();
-                }
-
-                // 1: a new PTZ id pauses that camera; 2: PTZ back to "0" resumes paused cells.
-                if (strCurrentPTZId != "0")
-                {
-                    if (strPrePTZId != strCurrentPTZId)
-                        iShowHintIndex = 1;
-                }
-                else if (strPrePTZId != "0")
-                    iShowHintIndex = 2;
-
-                if (strCurrentPresetId != "0" && strCurrentPresetId != strPrePresetId)
-                    bNeedPresetCamera = true;
-
-                if (strPreHoverDeviceId != strCurrentHoverDeviceId)
-                    bNeedChangeHover = true;
-
-                strPreHoverDeviceId = strCurrentHoverDeviceId;
-                strPrePTZId = strCurrentPTZId;
-                strPrePresetId = strCurrentPresetId;
+                DataRow dr = dt.Rows[0];
+                strCurrentAreaId = dr["areaid"].ToString();
+                strCurrentDeviceId = dr["deviceid"].ToString();
+                strCurrentHoverDeviceId = dr["mousehover"].ToString();
+                strCurrentPTZId = dr["ptz"].ToString();
+                strCurrentPresetId = dr["presetid"].ToString();
             }
-            return bIsEnable;
+
+            // 1: a new PTZ id pauses that camera; 2: PTZ back to "0" resumes paused cells.
+            if (strCurrentPTZId != "0")
+            {
+                if (strPrePTZId != strCurrentPTZId)
+                    iShowHintIndex = 1;
+            }
+            else if (strPrePTZId != "0")
+                iShowHintIndex = 2;
+
+            if (strCurrentPresetId != "0" && strCurrentPresetId != strPrePresetId)
+                bNeedPresetCamera = true;
+
+            if (strPreHoverDeviceId != strCurrentHoverDeviceId)
+                bNeedChangeHover = true;
+
+            strPreHoverDeviceId = strCurrentHoverDeviceId;
+            strPrePTZId = strCurrentPTZId;
+            strPrePresetId = strCurrentPresetId;
+            return true;
         }
 
         private bool GetCurrentEvent()
