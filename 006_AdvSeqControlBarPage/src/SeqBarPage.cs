@@ -126,7 +126,8 @@ namespace AdvSeqControlBarPage
             // The string has no spaces, so the space split in DoStartBlockLiveProcess keeps it as
             // one argument.
             strRet = string.Format("{0},{1},{2},{3}", iScreenX.ToString(), iScreenY.ToString(), iScreenH.ToString(), iScreenW.ToString());
-            // DoPlayTargetBlock places the shown viewer on the same rectangle.
+            // DoPlayTargetBlock places the shown viewer on the same rectangle. iScreenH holds the
+            // width (700) and iScreenW the height (465), as in the string above.
             iViewX = iScreenX;
             iViewY = iScreenY;
             iViewWidth = iScreenH;

@@ -30,7 +30,7 @@ public class SeqBarTests : IClassFixture<Seed>
     [Fact]
     public void SeqBar_HoldsOneButtonPerBlock_AlongTheBottomOfItsScreen()
     {
-        using (SeqBar bar = new SeqBar(new[] { "0", "51", "57" }))
+        using (SeqBar bar = new SeqBar(new[] { "0", "9550", "9590" }))
         {
             Rectangle area = Screen.AllScreens[0].WorkingArea;
             Assert.Equal(new Rectangle(area.X, area.Bottom - 35, area.Width, 35), bar.Bounds);
@@ -41,7 +41,7 @@ public class SeqBarTests : IClassFixture<Seed>
     [Fact]
     public void SeqBar_StartsOneViewerPerBlock_OverTheScreenAboveTheBar()
     {
-        using (SeqBar bar = new SeqBar(new[] { "0", "51", "57" }))
+        using (SeqBar bar = new SeqBar(new[] { "0", "9550", "9590" }))
         {
             typeof(SeqBar).GetMethod("DoPrepareBlockView", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(bar, null);
             List<Process> lstViewer = (List<Process>)typeof(SeqBar).GetField("lstSeqBlock", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bar);
@@ -50,7 +50,7 @@ public class SeqBarTests : IClassFixture<Seed>
                 Rectangle area = Screen.AllScreens[0].WorkingArea;
                 Assert.Equal(3, lstViewer.Count);
                 for (int i = 0; i < 3; i++)
-                    Assert.Equal(string.Format("\"0\" \"57\" \"51\" \"{0}\" \"{1},{2},{3},{4}\" \"False\" ", i, area.X, area.Y, area.Width, area.Height - 35),
+                    Assert.Equal(string.Format("\"0\" \"9590\" \"9550\" \"{0}\" \"{1},{2},{3},{4}\" \"False\" ", i, area.X, area.Y, area.Width, area.Height - 35),
                         lstViewer[i].StartInfo.Arguments);
                 Thread.Sleep(1500);
                 Assert.All(lstViewer, p => Assert.False(p.HasExited));
@@ -66,7 +66,7 @@ public class SeqBarTests : IClassFixture<Seed>
     [Fact]
     public void SeqBarPage_HoldsOneButtonPerBlock_InItsFixedBar()
     {
-        using (SeqBarPage bar = new SeqBarPage(new[] { "0", "51", "57" }))
+        using (SeqBarPage bar = new SeqBarPage(new[] { "0", "9550", "9590" }))
         {
             Assert.Equal(new Rectangle(700, 765, 700, 35), bar.Bounds);
             Assert.Equal(new[] { "Lobby", "Yard", "Gate" }, ButtonTexts(bar));
@@ -76,7 +76,7 @@ public class SeqBarTests : IClassFixture<Seed>
     [Fact]
     public void SeqBarPage_StartsViewersForBlocks0And1_InItsFixedViewArea()
     {
-        using (SeqBarPage bar = new SeqBarPage(new[] { "0", "51", "57" }))
+        using (SeqBarPage bar = new SeqBarPage(new[] { "0", "9550", "9590" }))
         {
             typeof(SeqBarPage).GetMethod("DoPrepareBlockView", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(bar, null);
             System.Collections.Hashtable htViewer = (System.Collections.Hashtable)typeof(SeqBarPage).GetField("htSeqBlock", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bar);
@@ -84,7 +84,7 @@ public class SeqBarTests : IClassFixture<Seed>
             {
                 Assert.Equal(2, htViewer.Count);
                 for (int i = 0; i < 2; i++)
-                    Assert.Equal("\"0\" \"57\" \"51\" \"" + i + "\" \"700,300,700,465\" \"False\" ", ((Process)htViewer[i]).StartInfo.Arguments);
+                    Assert.Equal("\"0\" \"9590\" \"9550\" \"" + i + "\" \"700,300,700,465\" \"False\" ", ((Process)htViewer[i]).StartInfo.Arguments);
                 Thread.Sleep(1500);
                 Assert.All(htViewer.Values.Cast<Process>(), p => Assert.False(p.HasExited));
             }

@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using AdvSeqControlBarPage;
 using AxVideoDecoderLib;
@@ -28,9 +29,13 @@ public class SequenceBarPageTests : IClassFixture<Seed>
         psi.RedirectStandardOutput = true;
         using (Process p = Process.Start(psi))
         {
-            string strOut = p.StandardOutput.ReadToEnd();
-            Assert.True(p.WaitForExit(60000));
-            Assert.True(p.ExitCode == 0, strOut);
+            // A hung child is killed, so the run ends and the fixture still cleans up.
+            Task<string> tOut = p.StandardOutput.ReadToEndAsync();
+            bool bExited = p.WaitForExit(60000);
+            if (!bExited)
+                p.Kill();
+            Assert.True(bExited);
+            Assert.True(p.ExitCode == 0, tOut.Result);
         }
     }
 
@@ -119,22 +124,22 @@ public class SequenceBarPageTests : IClassFixture<Seed>
 
     private static void Decoders_AreSetUpAndOpenedPerCamera_WithTheConfiguredTransportAndCoverProbe_()
     {
-        Run(new[] { "0", "51", "57" }, form =>
+        Run(new[] { "0", "9550", "9590" }, form =>
         {
             Dictionary<string, string[]> dictCalls = Page(form, 0).ToDictionary(c => c.strDeviceId, c => Calls(c.DVObj));
-            Assert.Equal(new[] { "sq_nvr", "sq_cam1", "sq_mc", "sq_ptz" }, dictCalls.Keys);
-            Assert.Equal("get_LiveOpen(0,127.0.0.1,1,admin,pw)", dictCalls["sq_nvr"].Last());
-            Assert.Equal("get_LiveOpen(0,127.0.0.1,4,u3,p3)", dictCalls["sq_ptz"].Last());
+            Assert.Equal(new[] { "9501", "9502", "9503", "9504" }, dictCalls.Keys);
+            Assert.Equal("get_LiveOpen(0,127.0.0.1,1,admin,pw)", dictCalls["9501"].Last());
+            Assert.Equal("get_LiveOpen(0,127.0.0.1,4,u3,p3)", dictCalls["9504"].Last());
             for (int i = 1; i <= 4; i++)
-                Assert.Contains("get_SetChannelTitle(" + (i - 1) + ",Name: NVR_" + i + ")", dictCalls["sq_nvr"]);
-            Assert.Contains("get_SetTransferMethod(0,TCP)", dictCalls["sq_cam1"]);
+                Assert.Contains("get_SetChannelTitle(" + (i - 1) + ",Name: NVR_" + i + ")", dictCalls["9501"]);
+            Assert.Contains("get_SetTransferMethod(0,TCP)", dictCalls["9502"]);
             // The multicast camera keeps the configured MULTICAST after TCP cameras were opened.
-            Assert.Contains("get_SetTransferMethod(0,MULTICAST)", dictCalls["sq_mc"]);
-            Assert.Contains("get_SetRtspPath(0,rtsp://127.0.0.1:3/live/video/h264/pc/ch1)", dictCalls["sq_mc"]);
+            Assert.Contains("get_SetTransferMethod(0,MULTICAST)", dictCalls["9503"]);
+            Assert.Contains("get_SetRtspPath(0,rtsp://127.0.0.1:3/live/video/h264/pc/ch1)", dictCalls["9503"]);
             // Cam1's Login.cgi answers Supervisor-Covert-Unlock=ON; the PTZ camera's port is closed.
-            Assert.Contains("get_SetLiveConfig(0,3,1,0,0)", dictCalls["sq_cam1"]);
-            Assert.Contains("get_SetLiveConfig(0,3,0,0,0)", dictCalls["sq_ptz"]);
-            Assert.Contains("get_SetRGBColor(0,0,0,0,255)", dictCalls["sq_ptz"]);
+            Assert.Contains("get_SetLiveConfig(0,3,1,0,0)", dictCalls["9502"]);
+            Assert.Contains("get_SetLiveConfig(0,3,0,0,0)", dictCalls["9504"]);
+            Assert.Contains("get_SetRGBColor(0,0,0,0,255)", dictCalls["9504"]);
         });
     }
 
@@ -144,7 +149,7 @@ public class SequenceBarPageTests : IClassFixture<Seed>
     private static void Pages_RotateByBlockDuration_SnapshotSavesOpenDecoders_CloseReleasesThem_()
     {
         List<ChannelVDPlay> lstOpen = null;
-        Run(new[] { "0", "51", "57" }, form =>
+        Run(new[] { "0", "9550", "9590" }, form =>
         {
             TabControl tc = (TabControl)Field(form, "tcLive");
             Assert.Equal("Sequential View", Ui(form, () => form.Text));
@@ -156,7 +161,7 @@ public class SequenceBarPageTests : IClassFixture<Seed>
             // Load opens block 0 and preloads block 1; 2 s later block 1 shows, 0 closes, 2 preloads.
             List<ChannelVDPlay> lstFirst = Page(form, 0);
             List<AxVideoDecoderObj> lstFirstVD = lstFirst.Select(c => c.DVObj).ToList();
-            Assert.Equal(new[] { "sq_cam2" }, Page(form, 1).Select(c => c.strDeviceId));
+            Assert.Equal(new[] { "9505" }, Page(form, 1).Select(c => c.strDeviceId));
             Assert.Null(Page(form, 2));
             Assert.True(WaitFor(() => Page(form, 2) != null && lstFirst.All(c => c.DVObj == null), 8));
             Assert.Equal(1, Ui(form, () => tc.SelectedIndex));
@@ -181,10 +186,10 @@ public class SequenceBarPageTests : IClassFixture<Seed>
     {
         try
         {
-            Run(new[] { "0", "51", "57" }, form =>
+            Run(new[] { "0", "9550", "9590" }, form =>
             {
                 List<ChannelVDPlay> lst = Page(form, 0);
-                Seed.Exec("UPDATE selections SET mousehover='sq_cam1'");
+                Seed.Exec("UPDATE selections SET mousehover='9502'");
                 Assert.True(WaitFor(() => Ui(form, () => lst[1].pVD.BackColor) == Color.Red, 4));
                 Assert.Equal(3, Ui(form, () => lst[1].pVD.Padding.All));
                 Assert.Equal(new Rectangle(3, 3, lst[1].pVD.Width - 6, lst[1].pVD.Height - 6), Ui(form, () => lst[1].DVObj.Bounds));
@@ -202,7 +207,7 @@ public class SequenceBarPageTests : IClassFixture<Seed>
 
     private static void TooManyUsers_HidesTheDecoder_AndShowsThePictureBehindIt_()
     {
-        Run(new[] { "0", "51", "57" }, form =>
+        Run(new[] { "0", "9550", "9590" }, form =>
         {
             ChannelVDPlay cvp = Page(form, 0)[0];
             Ui(form, () => { cvp.DVObj.RaiseLiveInfo("Too many user login"); return 0; });
@@ -217,19 +222,19 @@ public class SequenceBarPageTests : IClassFixture<Seed>
 
     private static void Placement_FullFillsTheScreenAndClearsTheSavedPosition_WindowedUsesAndSavesIt_()
     {
-        Run(new[] { "0", "51", "57" }, form =>
+        Run(new[] { "0", "9550", "9590" }, form =>
         {
             Assert.Equal(Screen.AllScreens[0].WorkingArea, Ui(form, () => form.Bounds));
             Thread.Sleep(1000);
-            Assert.Equal("", Seed.Query("SELECT sequence_pos FROM privilege_controller_user WHERE user_controller_id='57'"));
+            Assert.Equal("", Seed.Query("SELECT sequence_pos FROM privilege_controller_user WHERE user_controller_id='9590'"));
         });
-        Run(new[] { "0", "51", "57", "False", "False", "100,100,800,600" }, form =>
+        Run(new[] { "0", "9550", "9590", "False", "False", "100,100,800,600" }, form =>
         {
             Assert.Equal(new Rectangle(100, 100, 800, 600), Ui(form, () => form.Bounds));
             Assert.True(Ui(form, () => form.TopMost));
             Assert.Equal(FormBorderStyle.Sizable, Ui(form, () => form.FormBorderStyle));
             Ui(form, () => form.Location = new Point(150, 120));
-            Assert.Equal("150,120,800,600", Seed.Query("SELECT sequence_pos FROM privilege_controller_user WHERE user_controller_id='57'"));
+            Assert.Equal("150,120,800,600", Seed.Query("SELECT sequence_pos FROM privilege_controller_user WHERE user_controller_id='9590'"));
         });
     }
 
@@ -253,7 +258,7 @@ public class SequenceBarPageTests : IClassFixture<Seed>
                 }
             };
             timer.Start();
-            form = new SequenceBarPage(new[] { "0", "52", "57" });
+            form = new SequenceBarPage(new[] { "0", "9551", "9590" });
             timer.Dispose();
         });
         t.SetApartmentState(ApartmentState.STA);
