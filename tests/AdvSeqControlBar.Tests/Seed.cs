@@ -1,9 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading;
 using DataAccessLibrary;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -19,13 +15,11 @@ public sealed class Seed : IDisposable
 {
     public static readonly string BinDir = FindBin();
     public readonly string SnapDir = Path.Combine(Path.GetTempPath(), "seqbar-snap-" + Guid.NewGuid().ToString("N"));
-    private readonly TcpListener m_Cover = new TcpListener(IPAddress.Loopback, 0);
+    private readonly Camera m_Cover = new Camera { Unlock = "ON" };
 
     public Seed()
     {
         Environment.CurrentDirectory = BinDir;
-        m_Cover.Start();
-        new Thread(ServeCover) { IsBackground = true }.Start();
         try
         {
             Exec(Clean + @"
@@ -41,7 +35,7 @@ INSERT INTO nvr_camera_mapping (nvr_id, device_id) VALUES ('9550','9501'), ('955
  ('9550','9505'), ('9550','0'), ('9550','0'), ('9550','0'), ('9550','9506');
 INSERT INTO privilege_controller_user (user_controller_id, sequence_pos) VALUES ('9590','1,2,3,4');
 DELETE FROM remote_setting; INSERT INTO remote_setting (snap_path) VALUES (@p1);
-UPDATE selections SET mousehover='0';", ((IPEndPoint)m_Cover.LocalEndpoint).Port, SnapDir);
+UPDATE selections SET mousehover='0';", m_Cover.Port, SnapDir);
         }
         catch (Exception)
         {
@@ -78,28 +72,9 @@ DELETE FROM privilege_controller_user WHERE user_controller_id LIKE '95__';";
         return Path.Combine(strDir, "bin");
     }
 
-    private void ServeCover()
-    {
-        try
-        {
-            while (true)
-            {
-                using (TcpClient client = m_Cover.AcceptTcpClient())
-                {
-                    NetworkStream s = client.GetStream();
-                    StreamReader reader = new StreamReader(s, Encoding.ASCII);
-                    while (!string.IsNullOrEmpty(reader.ReadLine())) { }
-                    byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: text/plain\r\n\r\nVersion=1\nSupervisor-Covert-Unlock=ON\n");
-                    s.Write(reply, 0, reply.Length);
-                }
-            }
-        }
-        catch (Exception) { }
-    }
-
     public void Dispose()
     {
-        m_Cover.Stop();
+        m_Cover.Dispose();
         Exec(Clean + " DELETE FROM remote_setting; UPDATE selections SET mousehover='0';");
         if (Directory.Exists(SnapDir))
             Directory.Delete(SnapDir, true);

@@ -1,111 +1,13 @@
 using System;
-using System.Collections.Concurrent;
 using System.Diagnostics;
-using System.Drawing;
-using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using DataAccessLibrary;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
-
-/// <summary>
-/// Loopback camera stand-in on 127.0.0.1: Video.cgi streams small MJPEG frames for a few seconds
-/// (none while Dead), Login.cgi answers Supervisor-Covert-Unlock=OFF, other CGIs "OK"; every
-/// request path is logged.
-/// </summary>
-public sealed class Camera : IDisposable
-{
-    private readonly TcpListener m_Listener;
-    public readonly ConcurrentQueue<string> Log = new ConcurrentQueue<string>();
-    public readonly int Port;
-    public volatile bool Dead;
-    private volatile bool m_Closed;
-    private static readonly byte[] Jpeg = MakeJpeg();
-
-    public Camera(int iPort = 0)
-    {
-        m_Listener = new TcpListener(IPAddress.Loopback, iPort);
-        m_Listener.Start();
-        Port = ((IPEndPoint)m_Listener.LocalEndpoint).Port;
-        new Thread(() =>
-        {
-            try
-            {
-                while (!m_Closed)
-                {
-                    TcpClient client = m_Listener.AcceptTcpClient();
-                    new Thread(() => Serve(client)) { IsBackground = true }.Start();
-                }
-            }
-            catch (Exception) { }
-        }) { IsBackground = true }.Start();
-    }
-
-    public int Count(string strPart) { return Log.Count(p => p.Contains(strPart)); }
-
-    private static byte[] MakeJpeg()
-    {
-        using (Bitmap bmp = new Bitmap(32, 24))
-        using (MemoryStream ms = new MemoryStream())
-        {
-            bmp.Save(ms, ImageFormat.Jpeg);
-            return ms.ToArray();
-        }
-    }
-
-    private void Serve(TcpClient client)
-    {
-        using (client)
-        {
-            try
-            {
-                NetworkStream s = client.GetStream();
-                StreamReader reader = new StreamReader(s, Encoding.ASCII);
-                string strPath = Uri.UnescapeDataString(reader.ReadLine().Split(' ')[1]);
-                while (!string.IsNullOrEmpty(reader.ReadLine())) { }
-                Log.Enqueue(strPath);
-                if (strPath.Contains("Video.cgi"))
-                {
-                    Write(s, "HTTP/1.0 200 OK\r\nContent-Type: multipart/x-mixed-replace; boundary=frame\r\n\r\n");
-                    for (int i = 0; i < 100 && !m_Closed; i++)
-                    {
-                        if (!Dead)
-                        {
-                            Write(s, "--frame\r\nContent-Type: image/jpeg\r\nContent-Length: " + Jpeg.Length + "\r\n\r\n");
-                            s.Write(Jpeg, 0, Jpeg.Length);
-                            Write(s, "\r\n");
-                        }
-                        Thread.Sleep(100);
-                    }
-                }
-                else
-                {
-                    string strBody = strPath.Contains("Login.cgi") ? "Supervisor-Covert-Unlock=OFF\n" : "OK\n";
-                    Write(s, "HTTP/1.0 200 OK\r\nContent-Type: text/plain\r\nContent-Length: " + strBody.Length + "\r\n\r\n" + strBody);
-                }
-            }
-            catch (Exception) { }
-        }
-    }
-
-    private static void Write(Stream s, string str)
-    {
-        byte[] data = Encoding.ASCII.GetBytes(str);
-        s.Write(data, 0, data.Length);
-    }
-
-    public void Dispose()
-    {
-        m_Closed = true;
-        m_Listener.Stop();
-    }
-}
 
 /// <summary>
 /// The tests' rows in MariaDB (ids 9400-9499: layouts 9408 and 9409, user 9490), a camera, a
