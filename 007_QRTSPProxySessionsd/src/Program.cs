@@ -122,6 +122,10 @@ namespace QRTSPProxySession_sd
                 {
                     Trace.WriteLine(exc.Message);
                     Trace.WriteLine(exc.StackTrace);
+                    if (socket != null)
+                    {
+                        socket.Close();
+                    }
                 }
 
             }
