@@ -46,12 +46,13 @@ namespace MultiPlayBack.CGI
         {
             data = "";
             Enum_QueryResult result = Enum_QueryResult.OK;
+            HttpWebResponse HTTP_Response = null;
             try
             {
                 String targetURL = "http://" + IP + ":" + Port.ToString() + "/cgi-bin/supervisor/NetworkBk.cgi?action=query&type=record_min&hdd_num=255&channel=" + Channel
                    + "&start_time=" + date.ToString("yyyy MM dd HH 00 00", DateTimeFormatInfo.InvariantInfo);
 
-                HttpWebResponse HTTP_Response = (HttpWebResponse)CreateHttp(targetURL).GetResponse();
+                HTTP_Response = (HttpWebResponse)CreateHttp(targetURL).GetResponse();
                 TextReader RX = new StreamReader(HTTP_Response.GetResponseStream(), Encoding.GetEncoding("Big5"));
                 data = RX.ReadToEnd();
                 RX.Close();
@@ -62,6 +63,13 @@ namespace MultiPlayBack.CGI
                 Trace.WriteLine(ec.Message);
                 result = Enum_QueryResult.Error;
                 CGIError = ec;
+            }
+            finally
+            {
+                if (HTTP_Response != null)
+                {
+                    HTTP_Response.Close();
+                }
             }
             return result;
         }
@@ -101,6 +109,13 @@ namespace MultiPlayBack.CGI
                 Trace.WriteLine("GetNVRLastRecordTime " + ex.Message);
                 result = Enum_QueryResult.Error;
                 CGIError = ex;
+            }
+            finally
+            {
+                if (hwr != null)
+                {
+                    hwr.Close();
+                }
             }
             return result;
         }

@@ -554,6 +554,8 @@ namespace MultiPlayBack.UI
                 unit = new CQPlaybackUnit();
                 switch (data.Type)
                 {
+                    // A Download plays through the same EagleEyes player as CGI.
+                    case PlaybackData.Types.Download:
                     case PlaybackData.Types.CGI:
                         unit.EagleEyesControl = m_Egxs[data.uID];
                         unit.EagleEyesControl.Account = data.Account;
@@ -590,6 +592,7 @@ namespace MultiPlayBack.UI
                 unit = m_PlaybackUnits[data.uID];
                 switch (data.Type)
                 {
+                    case PlaybackData.Types.Download:
                     case PlaybackData.Types.CGI:
                         unit.EagleEyesControl.BeginTime = data.Begin;
                         unit.EagleEyesControl.EndTime = data.End;

@@ -248,8 +248,8 @@ namespace MultiPlayBack.UI
 
                             m_MultiPlayBackUIData.IsSearchNVR = false;
                             // Once everything is closed, the playback flags are reset and the loop
-                            // is told to stop. Play clears m_IsExit again before it reopens
-                            // streams.
+                            // is told to stop. Play and playing a select range clear m_IsExit
+                            // again before they reopen streams.
                             m_IsExit = true;
                         }
                         else
@@ -290,7 +290,7 @@ namespace MultiPlayBack.UI
 
         /// <summary>
         /// Marks the finished export and starts the next one not yet exported. On failure the
-        /// Result is an Exception, so that entry stays unexported and is picked up again here.
+        /// Result is an Exception; that entry is marked too, so it is not started again.
         /// </summary>
         void m_ThreadExport_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
@@ -301,6 +301,11 @@ namespace MultiPlayBack.UI
             else if (e.Result is Exception)
             {
                 System.Diagnostics.Trace.WriteLine(((Exception)e.Result).Message);
+                // The failed entry leaves the queue too; its bar stays where it stopped.
+                if (m_CurrentExportData != null)
+                {
+                    m_CurrentExportData.IsExported = true;
+                }
             }
 
             m_CurrentExportData = null;
@@ -380,25 +385,40 @@ namespace MultiPlayBack.UI
                         data.download_avc = m_CurrentExportData.DeviceList[i].DownloadFile;
 
                         CQEagleEyes_Dwonload download = new CQEagleEyes_Dwonload();
-                        download.Open(data);
-                        // Waits one second after Open before polling, then one second between
-                        // polls. A download counts as done once it reports 99 or more. If the
-                        // download never reaches 99, this loop never ends.
-                        Thread.Sleep(1000);
-
-
-                        var progress = 0;
-                        while (progress < 99)
+                        try
                         {
-                            progress = download.Progress;
-                            // Progress is given per device. For example, the second device (i = 1)
-                            // at 40 percent shows 140.
-                            m_CurrentExportData.Progress = i * 100 + progress;
+                            download.Open(data);
+                            // Waits one second after Open before polling, then one second between
+                            // polls. A download counts as done once it reports 99 or more. One that
+                            // reports no new progress for five minutes, such as from a device gone
+                            // offline, fails this export.
                             Thread.Sleep(1000);
+
+
+                            var progress = 0;
+                            var moved = DateTime.Now;
+                            while (progress < 99)
+                            {
+                                var current = download.Progress;
+                                if (current != progress)
+                                {
+                                    moved = DateTime.Now;
+                                }
+                                else if (DateTime.Now - moved > TimeSpan.FromMinutes(5))
+                                {
+                                    throw new TimeoutException("Download stalled at " + progress + "%: " + data.download_avc);
+                                }
+                                progress = current;
+                                // Progress is given per device. For example, the second device (i = 1)
+                                // at 40 percent shows 140.
+                                m_CurrentExportData.Progress = i * 100 + progress;
+                                Thread.Sleep(1000);
+                            }
                         }
-
-
-                        download.Close();
+                        finally
+                        {
+                            download.Close();
+                        }
 
                     }
 
@@ -1212,6 +1232,11 @@ namespace MultiPlayBack.UI
             {
                 System.Diagnostics.Trace.WriteLine("MultiPlayBack " + ex.Message);
                 System.Diagnostics.Trace.WriteLine("MultiPlayBack " + ex.StackTrace);
+                // A range left open by the failed parse is dropped, so the list stays in pairs.
+                if (times.Count % 2 != 0)
+                {
+                    times.RemoveAt(times.Count - 1);
+                }
             }
 
             return times;
@@ -2304,6 +2329,8 @@ namespace MultiPlayBack.UI
                 {
                     if (timeline.SelectBegin < timeline.SelectEnd)
                     {
+                        // As in Play, so that a supervisor started by OpenCGI after a stop runs.
+                        m_IsExit = false;
                         if (timeline.CurrentDateTime != timeline.SelectBegin)
                         {
                             timeline.CurrentDateTime = timeline.SelectBegin;
