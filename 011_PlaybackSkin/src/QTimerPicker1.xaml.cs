@@ -38,7 +38,7 @@ new FrameworkPropertyMetadata(DateTime.MinValue, FrameworkPropertyMetadataOption
 
         public static DependencyProperty IsEnableEnterProperty =
          DependencyProperty.Register("IsEnableEnter", typeof(bool), typeof(QTimerPicker1),
-         new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, new PropertyChangedCallback(IsShowSecondPropertyChange)));
+         new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, new PropertyChangedCallback(IsEnableEnterPropertyChange)));
         /// <summary>
         /// Raised on every change of CurrentTime, whether it came from typing plus Enter, the mouse
         /// wheel, clamping or a binding.
@@ -374,6 +374,12 @@ new FrameworkPropertyMetadata(DateTime.MinValue, FrameworkPropertyMetadataOption
                 dt = CurrentTime;
             }
             this.CurrentTime = dt;
+            // An unchanged time raises no property change, so OnEnter is raised and the flag cleared here.
+            if (m_IsEnter)
+            {
+                RaiseEvent(new RoutedEventArgs(EnterEvent));
+                m_IsEnter = false;
+            }
 
         }
 

@@ -248,7 +248,7 @@ new PropertyMetadata(0.0, new PropertyChangedCallback(MinimumPropertyChange)));
         /// <summary>
         /// Rescales Value so it keeps the same fraction of the range. Example: Min 0, Max 100,
         /// Value 25, and Max changed to 200 gives Value 50. When the old Maximum equals Minimum,
-        /// the division gives a non-finite result.
+        /// the range has no fraction to keep and Value becomes Minimum.
         /// </summary>
         private static void MaximumPropertyChange(DependencyObject obj, DependencyPropertyChangedEventArgs args)
         {
@@ -258,7 +258,7 @@ new PropertyMetadata(0.0, new PropertyChangedCallback(MinimumPropertyChange)));
                 double new_max = (double)args.NewValue - item.Minimum;
                 double old_max = (double)args.OldValue - item.Minimum;
                 double new_value = item.Value - item.Minimum;
-                new_value = new_value / old_max;
+                new_value = old_max == 0 ? 0 : new_value / old_max;
                 new_value *= new_max;
                 item.Value = new_value + item.Minimum;
             }
@@ -275,7 +275,7 @@ new PropertyMetadata(0.0, new PropertyChangedCallback(MinimumPropertyChange)));
                 double new_min = item.Maximum - (double)args.NewValue;
                 double old_min = item.Maximum - (double)args.OldValue;
                 double new_value = item.Value - (double)args.OldValue;
-                new_value = new_value / old_min;
+                new_value = old_min == 0 ? 0 : new_value / old_min;
                 new_value *= new_min;
                 item.Value = new_value + (double)args.NewValue;
             }
@@ -309,7 +309,7 @@ new PropertyMetadata(0.0, new PropertyChangedCallback(MinimumPropertyChange)));
                             // Example: track 200 wide, range 0..100, Value 50, thumb 20 wide. 200
                             // / 100 * 50 = 100, minus 10 gives an offset of 90, and the progress
                             // width becomes 100.
-                            double new_left = m_Border_SeekBar.ActualWidth / (Maximum - Minimum) * (Value - Minimum);
+                            double new_left = Maximum == Minimum ? 0 : m_Border_SeekBar.ActualWidth / (Maximum - Minimum) * (Value - Minimum);
                             new_left -= m_Border_SeekThumb.ActualWidth / 2;
                             // Near either end the thumb is pinned flush with the track edge
                             // instead of overhanging it.
@@ -334,7 +334,7 @@ new PropertyMetadata(0.0, new PropertyChangedCallback(MinimumPropertyChange)));
                         {
                             // Vertical mirror of the horizontal case, measured from the top of the
                             // track.
-                            double new_top = m_Border_SeekBar.ActualHeight / (Maximum - Minimum) * (Value - Minimum);
+                            double new_top = Maximum == Minimum ? 0 : m_Border_SeekBar.ActualHeight / (Maximum - Minimum) * (Value - Minimum);
                             new_top -= m_Border_SeekThumb.ActualHeight / 2;
                             if (new_top < 0)
                             {

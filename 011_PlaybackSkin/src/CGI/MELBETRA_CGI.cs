@@ -102,6 +102,8 @@ namespace PlaybackSkin.CGI
                 eResult = Enum_QueryResult.Error;
                 // CGIError keeps the last failure; a later success does not clear it.
                 CGIError = err;
+                // A reply that could not be read is closed here, so that its connection is freed.
+                if (response != null) response.Close();
             }
 
 
