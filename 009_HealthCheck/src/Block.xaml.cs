@@ -217,7 +217,8 @@ namespace HealthCheck
             }
             else
             {
-                for (int i = 0; i < chNum; i++)
+                // Only the cells made at creation are updated (at most 8 rows of 8).
+                for (int i = 0; i < chNum && i < ListBorder.Count; i++)
                 {
                     ListChNum[i].Text = data.ListChannel[i].Ch.ToString();
 
