@@ -232,7 +232,12 @@ namespace FixedMonitor
 
         void tCheckMjpegStatus_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            MonitorMjpegStatus();
+            // Elapsed runs on a pool thread; the pass runs on the UI thread, as the PTZ pause and
+            // resume do, so it touches the buttons and decoders in turn with them.
+            UIThreadWork(tlpLive, () =>
+            {
+                MonitorMjpegStatus();
+            });
         }
 
     

@@ -27,7 +27,7 @@ namespace FixedMonitor
         private string strUserId_ = "0";
         private int iPlayLimit_ = 96;
 
-        private Hashtable htPlayDevice = new Hashtable();
+        private Hashtable htPlayDevice = Hashtable.Synchronized(new Hashtable());
         private string[] arrScaleIndex;
         private string[] arrScaleNum;
         private string[] arrDisplaytype;
@@ -37,7 +37,8 @@ namespace FixedMonitor
 
         /// <summary>
         /// Arguments are screen index, layout setting id, user id and remote flag, in that order.
-        /// With fewer than two arguments nothing here runs, and the scale arrays stay null.
+        /// With fewer than two arguments, or a layout setting id without a row, nothing more runs
+        /// here, and the form stays bare.
         /// </summary>
         public LiveMonitor(string[] arr)
         {
@@ -52,7 +53,8 @@ namespace FixedMonitor
 
                 // Scale arrays and the direct-camera table are filled before the form loads,
                 // because Load starts the work that reads them.
-                GetScaleInfo();
+                if (!GetScaleInfo())
+                    return;
                 GetDirectCameraInfo();
 
                 InitializeComponent();
@@ -168,6 +170,12 @@ namespace FixedMonitor
                 UIThreadWork(this, () =>
                 {
                     Collection<AddInToken> tokens = GetAddInTokens(typeof(IAMCCtrlAddIn));
+                    // Without an add-in the cells stay empty and the wait window closes.
+                    if (tokens.Count == 0)
+                    {
+                        bIsPrepare = true;
+                        return;
+                    }
 
                     // tlpVD
                     tlpLive.SuspendLayout();
@@ -223,8 +231,9 @@ namespace FixedMonitor
                     DoPrepareLayout();
                     // play thread
                     DoParaPlayThread();
+                    // BeginInvoke returns at once, so the flag is set here, once the add-ins exist.
+                    bIsPrepare = true;
                 } );
-                bIsPrepare = true;
             }
         }
 
@@ -333,14 +342,14 @@ namespace FixedMonitor
                 {
                     // The count is shared by all cell workers. A channel over the limit is
                     // recorded with device id "0".
-                    if (iCurrentPlayChannels <= iPlayLimit_)
+                    if (iCurrentPlayChannels < iPlayLimit_)
                     {
                         // A device id of "0" or an empty SourceIp leaves the channel closed, but
                         // it is still recorded in finally.
                         if ((strDevId != "0") &&
                             (row["SourceIp"].ToString() != ""))
                         {
-                            iCurrentPlayChannels ++;
+                            Interlocked.Increment(ref iCurrentPlayChannels);
 
                             bool bIsDirectCH = false;
                             // A direct-camera row with a group replaces the mapping row. That row
@@ -466,7 +475,8 @@ namespace FixedMonitor
                 {
                     // The key is add-in index and channel, e.g. "2_5", and the value is the device
                     // id, or "0" when not played. Hashtable.Add throws on a repeated key. The
-                    // table is cleared at the start of each DoParaPlayThread run.
+                    // table is cleared at the start of each DoParaPlayThread run; it is synchronized
+                    // because the cell workers add to it at once.
                     htPlayDevice.Add(iCtrl.ToString() + "_" + i.ToString(), strDevId);
                     // Counts every channel processed, whether it was played or not.
                     iChannels++;

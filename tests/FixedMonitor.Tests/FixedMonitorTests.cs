@@ -174,10 +174,14 @@ public class FixedMonitorTests : IClassFixture<Rig>
             Button btn = Rig.All(f).OfType<Button>().First();
             object imgVloss = Field(f, "imgVloss");
             Assert.True(Rig.Until(() => btn.BackgroundImage != imgVloss));
+            // The stall check touches the cells on the UI thread, in turn with PTZ pause and resume.
+            int iUiThread = System.Threading.Thread.CurrentThread.ManagedThreadId, iVlossThread = 0;
+            btn.BackgroundImageChanged += (s, a) => { if (btn.BackgroundImage == imgVloss) iVlossThread = System.Threading.Thread.CurrentThread.ManagedThreadId; };
             rig.Cam.Dead = true;
             ((System.Timers.Timer)Field(f, "tCheckMjpegStatus")).Interval = 1000;
             int iBefore = rig.Cam.Count("Video.cgi");
             Assert.True(Rig.Until(() => btn.BackgroundImage == imgVloss && rig.Cam.Count("Video.cgi") >= iBefore + 8));
+            Assert.Equal(iUiThread, iVlossThread);
         }
         finally { Done(f); rig.Cam.Dead = false; }
 
@@ -226,6 +230,8 @@ public class FixedMonitorTests : IClassFixture<Rig>
     {
         // Two arguments are enough to build it.
         Assert.Contains("Text=Pre-defined View", RunLiveMonitor("0 9409"));
+        // A layout without a row leaves the form bare, not half prepared with add-in cells.
+        Assert.Equal("Text=\n", RunLiveMonitor("0 9407 9490 false"));
 
         string[] arrOut = RunLiveMonitor("0 9409 9490 false").Split('\n');
         Assert.Equal("Text=Pre-defined View", arrOut[0]);
@@ -265,7 +271,7 @@ public static class LiveMonitorRun
                 List<string> lst = (List<string>)v.GetType().GetField("Calls").GetValue(v);
                 lock (lst) return string.Join(";", lst);
             };
-            Rig.Until(() => addIns().Count == 6 && calls(addIns()[5]).Contains("InitDeviceCmd"), 15000);
+            Rig.Until(() => addIns().Count < 6 || calls(addIns()[5]).Contains("InitDeviceCmd"), 15000);
             for (int i = 0; i < addIns().Count; i++)
                 Console.WriteLine(i + "=" + calls(addIns()[i]));
             f.Close();
