@@ -140,7 +140,7 @@ namespace QRecordUIDB.Tests
             Assert.Equal("action=set&Video.I0.H264.HD720P.Quality=BASIC&Video.I0.H264.HD720P.Framerate=15&Video.I0.H264.HD720P.MaxBitrate=2000", m_Camera.Last(Config).Body);
 
             video.SetConfig("H264", "D1", 2000, 15, "BASIC", VideoTypes.Melbetra_362_3);
-            Assert.Equal("action=set&Video.I0.Framerate=0&Video.I0.H264.Resolution=D1&Video.I0.System=NTSC&Video.I0.StreamFormat=H264", m_Camera.Last(Config).Body);
+            Assert.Equal("action=set&Video.I0.Framerate=1&Video.I0.H264.Resolution=D1&Video.I0.System=NTSC&Video.I0.StreamFormat=H264", m_Camera.Last(Config).Body);
         }
 
         [Fact]
@@ -185,6 +185,9 @@ namespace QRecordUIDB.Tests
             Assert.True(trigger.SetTrigger("Alarm", true));
             Assert.True(trigger.SetTriggerDuration(30));
             Assert.False(trigger.SetTrigger("Motion", false));
+
+            m_Camera.Replies.Remove("GET /cgi-bin/nobody/Capability.cgi?action=get");
+            Assert.False(trigger.GetTirgger(out cache));
         }
 
         [Fact]
@@ -197,6 +200,36 @@ namespace QRecordUIDB.Tests
             System.Collections.Generic.List<string> macs;
             Assert.True(CQEagleEyesPush.GetMAC(out macs));
             Assert.All(macs, m => Assert.Matches("^[0-9A-F]{2}(:[0-9A-F]{2})+$", m));
+        }
+
+        /// <summary>Sends the push host's requests to the stand-in camera, over plain HTTP.</summary>
+        class PushHost : IWebRequestCreate
+        {
+            public static int Port;
+            public WebRequest Create(Uri uri)
+            {
+                var request = WebRequest.Create("http://127.0.0.1:" + Port + uri.PathAndQuery);
+                request.Timeout = 5000;
+                return request;
+            }
+        }
+
+        [Fact]
+        public void PushSendsTheEncodedMessageAndEventTime()
+        {
+            const string mac = "00:11:22:33:44:55";
+            PushHost.Port = m_Camera.Port;
+            WebRequest.RegisterPrefix("https://push.service.example/", new PushHost());
+            m_Camera.Replies["GET /cgi-bin/GetKey.cgi?MAC=" + mac] = "KEY=K1";
+            string id;
+            CQEagleEyesPush.BuildSessionID("K1", mac, out id);
+            string url = "/cgi-bin/Message.cgi?SessionID=" + id + "&Target=Iphone&MAC=" + mac + "&String=Door%20%26%20Gate%3D2&ServerTime=1577836800&Channel=3&PlayMethod=DownloadPlayBack";
+            m_Camera.Replies["GET " + url] = "";
+
+            // three in a row: each key and message response has to be released
+            var pushed = Enumerable.Range(0, 3).Select(i => CQEagleEyesPush.Push2Server(mac, "Door & Gate=2", new DateTime(2020, 1, 1, 0, 0, 0, DateTimeKind.Utc), 3)).ToArray();
+            Assert.Equal(url, m_Camera.Last("/cgi-bin/Message.cgi").Url);
+            Assert.Equal(new[] { true, true, true }, pushed);
         }
     }
 }

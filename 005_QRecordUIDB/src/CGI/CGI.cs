@@ -132,16 +132,16 @@ namespace QRecordUIDB.CGI
                     if (stream != null)
                         stream.Close();
                 }
+                System.IO.StreamReader sr = null;
                 try
                 {
 
                     // 取得回傳值
-                    System.IO.StreamReader sr = new System.IO.StreamReader(req.GetResponse().GetResponseStream());
+                    sr = new System.IO.StreamReader(req.GetResponse().GetResponseStream());
 
                     // Trimmed before the check, so trailing blank lines do not affect the status
                     // test.
                     returncontent = sr.ReadToEnd().Trim();
-                    sr.Close();
                     // On a non-OK answer returncontent still holds the full reply, so callers that
                     // ignore the result can still parse it.
                     if (!CheckCGIResultIsOK(returncontent))
@@ -155,6 +155,11 @@ namespace QRecordUIDB.CGI
                     Error = we;
                     Trace.WriteLine(we.Message);
                     ret = false;
+                }
+                finally
+                {
+                    if (sr != null)
+                        sr.Close();
                 }
 
 
@@ -180,6 +185,7 @@ namespace QRecordUIDB.CGI
         protected bool HTTP_Get(string uri, string parameter, ref string returnstr)
         {
             bool ret = true;
+            HttpWebResponse httpresponse = null;
             try
             {
                 Conent = "";
@@ -197,7 +203,7 @@ namespace QRecordUIDB.CGI
                 // The same TimeOut bounds both the wait for a response and each read of the body.
                 request.ReadWriteTimeout = request.Timeout = TimeOut;
                 // 送出資料.
-                var httpresponse = (HttpWebResponse)request.GetResponse();
+                httpresponse = (HttpWebResponse)request.GetResponse();
                 // The body is decoded as Big5, while HTTP_Post uses the StreamReader default, so
                 // the two paths can decode non-ASCII text differently.
                 TextReader reader = new StreamReader(httpresponse.GetResponseStream(), System.Text.Encoding.GetEncoding("Big5"));
@@ -218,6 +224,11 @@ namespace QRecordUIDB.CGI
                 QCommon.Log.ErrorLog.WriteErrorLog(ex, "CGI-HTTP_Get");
                 Error = ex;
                 ret = false;
+            }
+            finally
+            {
+                if (httpresponse != null)
+                    httpresponse.Close();
             }
 
             return ret;

@@ -42,18 +42,17 @@ namespace QRecordUIDB.CGI
         {
             var ret = true;
             key = "";
+            WebResponse response = null;
             try
             {
                 // The MAC is inserted without URL encoding.
                 string uri = string.Format("https://push.service.example/cgi-bin/GetKey.cgi?MAC={0}",mac);
                 Trace.WriteLine(uri);
                 var request = WebRequest.Create(uri);
-                WebResponse response = request.GetResponse();
+                response = request.GetResponse();
                 Stream resStream = response.GetResponseStream();
                 var sr = new StreamReader(resStream);
                 var msg = sr.ReadToEnd();
-                sr.Close();
-                response.Close();
 
                 // Empty lines are dropped, and the key is taken only when exactly three lines
                 // remain; otherwise key stays "" and the method still returns true.
@@ -69,6 +68,11 @@ namespace QRecordUIDB.CGI
                 ret = false;
                 Trace.WriteLine(ex.Message);
                 Trace.WriteLine(ex.StackTrace);
+            }
+            finally
+            {
+                if (response != null)
+                    response.Close();
             }
             return ret;
         }
@@ -164,27 +168,25 @@ namespace QRecordUIDB.CGI
         public static bool Push2Server(string mac, string message, DateTime time, int channel)
         {
             var ret = true;
-            // base64message is computed but the URI below sends message as it is.
+            // base64message is computed but the URI below sends message URL-encoded.
             var base64message = System.Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes(message));
             string key;
-            GetKey(mac, out key);
+            if (!GetKey(mac, out key) || key == "")
+                return false;
             string SessionID;
             BuildSessionID(key,mac,out SessionID);
+            WebResponse response = null;
             try
             {
 
-                // ServerTime is the local time in whole seconds since 1970-01-01, from
-                // DateTime.Now rather than the time argument, so it is offset by the local time
-                // zone.
-                string uri = string.Format("https://push.service.example/cgi-bin/Message.cgi?SessionID={0}&Target=Iphone&MAC={1}&String={2}&ServerTime={3}&Channel={4}&PlayMethod=DownloadPlayBack", SessionID, mac, message, (int)(DateTime.Now - new DateTime(1970, 1, 1)).TotalSeconds, channel);
+                // ServerTime is the time argument in whole seconds since 1970-01-01 UTC.
+                string uri = string.Format("https://push.service.example/cgi-bin/Message.cgi?SessionID={0}&Target=Iphone&MAC={1}&String={2}&ServerTime={3}&Channel={4}&PlayMethod=DownloadPlayBack", SessionID, mac, Uri.EscapeDataString(message), (int)(time.ToUniversalTime() - new DateTime(1970, 1, 1)).TotalSeconds, channel);
 
                 var request= WebRequest.Create(uri);
-                WebResponse response = request.GetResponse();
+                response = request.GetResponse();
                 Stream resStream = response.GetResponseStream();
                 var sr = new StreamReader(resStream);
                 var msg = sr.ReadToEnd();
-                sr.Close();
-                response.Close();
                 Trace.WriteLine(msg);
 
             }
@@ -193,6 +195,11 @@ namespace QRecordUIDB.CGI
                 Trace.WriteLine(ex.Message);
                 Trace.WriteLine(ex.StackTrace);
                 ret = false;
+            }
+            finally
+            {
+                if (response != null)
+                    response.Close();
             }
             return ret;
         }

@@ -34,9 +34,9 @@ namespace QRecordUIDB.CGI
                     var strArray = GetItemValue(returnstr, "Capability.Remote.Event.Trigger.Method=");
                     foreach (var item in strArray)
                     {
-                        // Skips any item that contains the name of a trigger already added, so
-                        // repeated or overlapping names are added once.
-                        if (!data.Triggers.Any(x => item.Contains(x.Name)))
+                        // Skips any item that contains the name of a trigger already added, in any
+                        // case, so repeated or overlapping names are added once.
+                        if (!data.Triggers.Any(x => item.ToUpperInvariant().Contains(x.Name.ToUpperInvariant())))
                         {
                             var aa = new QRecordUIDB.Define.Cache.CQCameraTriggerCacheData();
                             // MOTION and ALARM are stored capitalized as "Motion" and "Alarm" to
@@ -66,6 +66,10 @@ namespace QRecordUIDB.CGI
                     }
 
                 }
+                else
+                {
+                    ret = false;
+                }
             }
 
             {
@@ -92,6 +96,10 @@ namespace QRecordUIDB.CGI
                             data.Duration = duration;
                         }
 
+                    }
+                    else
+                    {
+                        ret = false;
                     }
                 }
             }

@@ -29,6 +29,7 @@ namespace QRecordUIDB.CGI
         {
             data.SetLength(0);
             bool ret = true;
+            WebResponse response = null;
 
             try
             {
@@ -37,7 +38,8 @@ namespace QRecordUIDB.CGI
                 // issue an auth challenge first.
                 request.Timeout = request.ReadWriteTimeout = 10000;
                 request.Credentials = new NetworkCredential(Account, Password);
-                var s = request.GetResponse().GetResponseStream();
+                response = request.GetResponse();
+                var s = response.GetResponseStream();
 
                 byte[] buffer = new byte[4096];
                 int bytesRead = 0;
@@ -51,7 +53,6 @@ namespace QRecordUIDB.CGI
                     data.Write(buffer, 0, bytesRead);
 
                 } while (bytesRead != 0);
-                s.Close();
                 data.Position = 0;
 
 
@@ -60,6 +61,11 @@ namespace QRecordUIDB.CGI
             {
                 ret = false;
                 Trace.WriteLine(ex.Message);
+            }
+            finally
+            {
+                if (response != null)
+                    response.Close();
             }
             return ret;
         }
@@ -118,13 +124,12 @@ namespace QRecordUIDB.CGI
                 case QRecordUIDB.Define.Cache.CQCameraInfoCache.VideoTypes.Melbetra_362_3:
                     {
                         var returnstr = "";
-                        // index is unused, and BinarySearch on this descending array gives
-                        // undefined results anyway.
-                        int index = Array.BinarySearch(new int[] { 30, 15, 10, 7, 6, 3, 2 }, framerate);
+                        // The frame rate is sent as its index in this descending list; a rate not
+                        // in it sends 0 (30 fps).
+                        int index = Array.IndexOf(new int[] { 30, 15, 10, 7, 6, 3, 2 }, framerate);
                         
-                        // The frame rate is always sent as 0, and the system and format are fixed
-                        // to NTSC and H264 whatever the arguments.
-                        var setstring = string.Format("action=set&Video.I0.Framerate={0}&Video.I0.H264.Resolution={1}&Video.I0.System=NTSC&Video.I0.StreamFormat=H264", 0, resolution);
+                        // The system and format are fixed to NTSC and H264 whatever the arguments.
+                        var setstring = string.Format("action=set&Video.I0.Framerate={0}&Video.I0.H264.Resolution={1}&Video.I0.System=NTSC&Video.I0.StreamFormat=H264", Math.Max(index, 0), resolution);
                         HTTP_Post("http://" + IP + ":" + Port.ToString() + "/cgi-bin/user/Config.cgi", setstring, ref returnstr);
                     }
                     break;

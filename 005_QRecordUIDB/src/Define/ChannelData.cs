@@ -258,11 +258,13 @@ namespace QRecordUIDB.Define
             QRecordUIDB.Define.IPDevice.Copy(dst.IPData, src.IPData);
             dst.SaveDir = src.SaveDir;
             dst.IsEdgeRecord = src.IsEdgeRecord;
+            dst.ForwardPort = src.ForwardPort;
             // Truncate before writing, or a shorter snapshot would leave old bytes at the end.
             dst.SnapshotRaw.Position = 0;
             dst.SnapshotRaw.SetLength(0);
             src.SnapshotRaw.Position = 0;
             src.SnapshotRaw.WriteTo(dst.SnapshotRaw);
+            dst.Snapshot = null;
 
             dst.Channel = src.Channel;
 
