@@ -211,8 +211,9 @@ namespace AdvSeqControlBar
             lstBtnBlock[iBlockNum].ForeColor = System.Drawing.Color.White;
             lstBtnBlock[iBlockNum].BackColor = System.Drawing.Color.DarkGray;
             // Needs a non-zero window handle, which is why Load waits in DoCheckProcessIsReady
-            // first.
-            BringWindowToTop(lstSeqBlock[iBlockNum].MainWindowHandle);
+            // first. A viewer that has exited has no window, and reading its handle throws.
+            if (!lstSeqBlock[iBlockNum].HasExited)
+                BringWindowToTop(lstSeqBlock[iBlockNum].MainWindowHandle);
         }
 
         private void DoSetDefaultBlockLiveProcess()
@@ -234,8 +235,9 @@ namespace AdvSeqControlBar
 
 
                 bool isReady = false;
-                // Polls every 200 ms with no upper bound, so Load does not return until every
-                // viewer has a main window.
+                int iCheckReadyCount = 0;
+                // Polls every 200 ms, at most 50 times (10 s), until every viewer still running
+                // has a main window.
                 do
                 {
                     isReady = true;
@@ -246,14 +248,14 @@ namespace AdvSeqControlBar
                         // Process caches MainWindowHandle, so Refresh is needed to see a newly
                         // created window.
                         lstSeqBlock[i].Refresh();
-                        if (lstSeqBlock[i].MainWindowHandle == IntPtr.Zero)
+                        if (!lstSeqBlock[i].HasExited && lstSeqBlock[i].MainWindowHandle == IntPtr.Zero)
                         {
                             isReady = false;
                             break;
                         }
                     }
 
-                } while (!isReady);
+                } while (!isReady && ++iCheckReadyCount < 50);
             }
             catch (Exception ex)
             {
@@ -281,9 +283,10 @@ namespace AdvSeqControlBar
             if (iCurrentBlock == lstSeqBlock.Count)
                 iCurrentBlock = 0;
 
-            // Durations are whole seconds, one tick per 1000 ms. A non-numeric entry throws
-            // FormatException on the tick.
-            if (iTicks >= Convert.ToInt32(arrBlockDuration[iCurrentBlock]))
+            // Durations are whole seconds, one tick per 1000 ms. The shown block, the one before
+            // iCurrentBlock, stays for its own entry. A non-numeric entry throws FormatException
+            // on the tick.
+            if (iTicks >= Convert.ToInt32(arrBlockDuration[iCurrentBlock == 0 ? lstSeqBlock.Count - 1 : iCurrentBlock - 1]))
             {
                 iTicks = 0;
                 DoPlayTargetBlock(iCurrentBlock);

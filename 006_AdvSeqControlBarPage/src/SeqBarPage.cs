@@ -251,6 +251,8 @@ namespace AdvSeqControlBarPage
             Process proc = new Process();
             proc.StartInfo = startInfo;
             proc.Start();
+            // A viewer has its main window once it waits for input, so it can be placed at once.
+            proc.WaitForInputIdle(10000);
 
             Debug.WriteLine("indexprocess: " + iIndexProcess);
 
@@ -278,8 +280,10 @@ namespace AdvSeqControlBarPage
             Process proc = (Process)htSeqBlock[iBlockNum];
 
             // Passing the bar's handle as the insert-after window puts the viewer directly below
-            // the bar in Z order. SHOWWINDOW also makes it visible.
-            SetWindowPos(proc.MainWindowHandle, this.Handle, iViewX, iViewY, width, height, SHOWWINDOW);
+            // the bar in Z order. SHOWWINDOW also makes it visible. A viewer that has exited has no
+            // window, and reading its handle throws.
+            if (!proc.HasExited)
+                SetWindowPos(proc.MainWindowHandle, this.Handle, iViewX, iViewY, width, height, SHOWWINDOW);
         }
 
         private void DoStartTargetProcess(int iBlockNum)
@@ -315,11 +319,12 @@ namespace AdvSeqControlBarPage
                 DoPlayTargetBlock(iValIndex, iViewWidth, iViewHeight);
             }
 
-            // The following block is started too, so two viewers run after every switch.
+            // The following block is started too, so two viewers run after every switch. Its
+            // viewer is kept at 0 x 0 until its turn.
             if (!htSeqBlock.ContainsKey(iValIndexAux))
             {
                 DoStartBlockLiveProcess(iValIndexAux, "AdvSeqBlockView", iScreenId, string.Format("{0} {1} {2} {3} {4}", this.strUserId_, strLayoutId_, iValIndexAux, DoGetViewScreenCorrectLocation(), false.ToString()));
-                DoPlayTargetBlock(iValIndex, 0, 0);
+                SetWindowPos(((Process)htSeqBlock[iValIndexAux]).MainWindowHandle, this.Handle, iViewX, iViewY, 0, 0, SHOWWINDOW);
             }
         }
 
@@ -343,11 +348,12 @@ namespace AdvSeqControlBarPage
                 while (htSeqBlock.Count != arrBlockName.Length && icounter < 10);
 
                 bool blnIsReady = false;
+                int iReadyCounter = 0;
 
-                // Polls every 200 ms until viewers 0 and 1 both report a main window. Refresh is
-                // needed because Process caches MainWindowHandle. This runs on the UI thread, so
-                // the bar does not respond meanwhile. Any exception ends the wait and is only
-                // written to debug output.
+                // Polls every 200 ms, at most 50 times (10 s), until viewers 0 and 1 both report a
+                // main window or have exited. Refresh is needed because Process caches
+                // MainWindowHandle. This runs on the UI thread, so the bar does not respond
+                // meanwhile. Any exception ends the wait and is only written to debug output.
                 do
                 {
                     blnIsReady = true;
@@ -358,14 +364,14 @@ namespace AdvSeqControlBarPage
                     {
                         ((Process)htSeqBlock[i]).Refresh();
 
-                        if (((Process)htSeqBlock[i]).MainWindowHandle.Equals(IntPtr.Zero))
+                        if (!((Process)htSeqBlock[i]).HasExited && ((Process)htSeqBlock[i]).MainWindowHandle.Equals(IntPtr.Zero))
                         {
                             blnIsReady = false;
                             break;
                         }
                     }
                 }
-                while (!blnIsReady);
+                while (!blnIsReady && ++iReadyCounter < 50);
             }
             catch (Exception ex)
             {
@@ -404,9 +410,10 @@ namespace AdvSeqControlBarPage
             }
 
             // Ticks are seconds because the timer interval is 1000 ms. The wait before switching
-            // to a block comes from that block's own entry: durations "10,20" show block 1 after
-            // about 20 ticks. Each entry must parse as an integer.
-            if (iTicks >= Convert.ToInt32(arrBlockDuration[iCurrentBlock]))
+            // to a block comes from the shown block's entry, the one before iCurrentBlock:
+            // durations "10,20" show block 1 after about 10 ticks. Each entry must parse as an
+            // integer.
+            if (iTicks >= Convert.ToInt32(arrBlockDuration[iCurrentBlock == 0 ? arrBlockName.Length - 1 : iCurrentBlock - 1]))
             {
                 iTicks = 0;
                 DoStartTargetProcess(iCurrentBlock);

@@ -1031,7 +1031,7 @@ namespace AdvSeqControlBarPage
             }
             // The last page is selected before the handler is attached, so building the grids
             // starts no playback. SelectTab(0) in Load then changes the index, which fires the
-            // handler and opens pages 0 and 1.
+            // handler and opens pages 0 and 1 (a single page: Load calls the handler itself).
             tcLive.SelectTab(this.tcLive.TabPages.Count - 1);
             tcLive.SelectedIndexChanged +=
                                 new System.EventHandler(this.tcLive_SelectedIndexChanged);
@@ -1133,6 +1133,7 @@ namespace AdvSeqControlBarPage
             {
                 string strResult = "OFF";
                 bool bResult;
+                HttpWebResponse httpWebResponse = null;
                 try
                 {
                     ASCIIEncoding encoding = new ASCIIEncoding();
@@ -1142,7 +1143,7 @@ namespace AdvSeqControlBarPage
                     request.KeepAlive = false;
                     request.Method = "GET";
                     request.Credentials = new NetworkCredential(cvp.drOriginChInfo["SourceUserId"].ToString(), cvp.drOriginChInfo["SourceUserPw"].ToString());
-                    HttpWebResponse httpWebResponse = (HttpWebResponse)request.GetResponse();
+                    httpWebResponse = (HttpWebResponse)request.GetResponse();
                     StreamReader reader = new StreamReader(httpWebResponse.GetResponseStream(), System.Text.Encoding.UTF8);
                     string strResponse = reader.ReadToEnd();
                     if (strResponse != "")
@@ -1164,6 +1165,9 @@ namespace AdvSeqControlBarPage
                 }
                 catch (Exception ex)
                 {
+                    // A failed read leaves the response open; it is closed here.
+                    if (httpWebResponse != null)
+                        httpWebResponse.Close();
                     Debug.WriteLine(string.Format("===== {0}", ex.Message));
                     Debug.WriteLine(string.Format("===== {0}", ex.Source));
                     Debug.WriteLine(string.Format("===== {0}", ex.StackTrace));
@@ -1307,7 +1311,7 @@ namespace AdvSeqControlBarPage
                 }
             }
             if (!bIsFull_)
-                this.TopMost = true;
+                this.TopMost = bIsTopMost;
             else
                 this.TopMost = false;
 
@@ -1335,7 +1339,12 @@ namespace AdvSeqControlBarPage
 
         private void DoPlayInitPage()
         {
-            tcLive.SelectTab(0);
+            // A single page is selected already, so selecting it raises no change: the handler is
+            // called here instead.
+            if (tcLive.SelectedIndex == 0)
+                tcLive_SelectedIndexChanged(tcLive, EventArgs.Empty);
+            else
+                tcLive.SelectTab(0);
         }
 
         int iTicks = 0;
@@ -1395,11 +1404,16 @@ namespace AdvSeqControlBarPage
                     {
                         if (arrListVDChannelPlayTab[i][j].DVObj != null)
                         {
+                            // Status 0 lets DoPlayTargetVD open this device again, also on the
+                            // page opened below.
+                            dictLiveStatus[arrListVDChannelPlayTab[i][j].strDeviceId] = 0;
                             // Closing runs on the thread pool, so the old decoders may still be
                             // closing while the new page opens below.
                             ThreadPool.QueueUserWorkItem(CloseChannel, arrListVDChannelPlayTab[i][j]);
                         }
                     }
+                    // Closed once: later changes pass this page by.
+                    arrListVDChannelPlayTab[i] = null;
                 }
             //Open Current if not playing
             if (tab != iCurrentBlock && tab != this.iNextBlock)
@@ -1413,7 +1427,9 @@ namespace AdvSeqControlBarPage
                 iNextBlock = 0;
             //Open Next Block
             Debug.WriteLine(string.Format("[SEQUENCE] ======= OPENING NEXT [{0}] =======", this.iNextBlock));
-            DoPlayListCh(PrepareVD(this.iNextBlock));
+            // A single page is its own next page, and it is open already.
+            if (this.iNextBlock != tab)
+                DoPlayListCh(PrepareVD(this.iNextBlock));
         }
         /// <summary>
         /// Close and release run here on a pool thread. Dispose is sent back to the UI thread
@@ -1425,8 +1441,6 @@ namespace AdvSeqControlBarPage
             Debug.WriteLine("[SEQUENCE] Closing " + cvdp.strDeviceName.Split(':')[1].Trim());
             cvdp.DVObj.get_LiveClose(0);
             cvdp.DVObj.get_Release(0);
-            // Status 0 lets DoPlayTargetVD open this device again later.
-            dictLiveStatus[cvdp.strDeviceId] = 0;
             UIThreadWork(this, () =>
             {
                 cvdp.Dispose();

@@ -64,6 +64,25 @@ public class SeqBarTests : IClassFixture<Seed>
     }
 
     [Fact]
+    public void SeqBar_ShowsEachBlockForItsOwnDuration()
+    {
+        // After block 0 (2 s) block 1 (5 s) comes up on the third tick.
+        using (SeqBar bar = new SeqBar(new[] { "0", "9550", "9590" }))
+        {
+            MethodInfo tick = typeof(SeqBar).GetMethod("tSequence_Tick", BindingFlags.NonPublic | BindingFlags.Instance);
+            List<Button> lstBtn = (List<Button>)typeof(SeqBar).GetField("lstBtnBlock", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bar);
+            for (int i = 0; i < 3; i++)
+            {
+                Assert.Equal(Color.Gainsboro, lstBtn[1].BackColor);
+                // No viewer runs here: raising one throws once its button is marked.
+                try { tick.Invoke(bar, new object[] { null, System.EventArgs.Empty }); }
+                catch (TargetInvocationException) { }
+            }
+            Assert.Equal(Color.DarkGray, lstBtn[1].BackColor);
+        }
+    }
+
+    [Fact]
     public void SeqBarPage_HoldsOneButtonPerBlock_InItsFixedBar()
     {
         using (SeqBarPage bar = new SeqBarPage(new[] { "0", "9550", "9590" }))

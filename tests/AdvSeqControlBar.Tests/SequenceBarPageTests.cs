@@ -180,6 +180,48 @@ public class SequenceBarPageTests : IClassFixture<Seed>
     }
 
     [Fact]
+    public void PageChanges_CloseEachDecoderOnce_AndOpenItsCameraOnTheNextPage() { InChild(nameof(PageChanges_CloseEachDecoderOnce_AndOpenItsCameraOnTheNextPage_)); }
+
+    private static void PageChanges_CloseEachDecoderOnce_AndOpenItsCameraOnTheNextPage_()
+    {
+        Run(new[] { "0", "9553", "9590" }, form =>
+        {
+            TabControl tc = (TabControl)Field(form, "tcLive");
+            ChannelVDPlay cvpX = Page(form, 0)[0];
+            AxVideoDecoderObj vdX = cvpX.DVObj;
+            // Every pool thread waits, so page X is still closing through both changes.
+            int iWorkers, iPorts;
+            ThreadPool.GetMinThreads(out iWorkers, out iPorts);
+            Assert.True(ThreadPool.SetMaxThreads(iWorkers, iPorts));
+            CountdownEvent busy = new CountdownEvent(iWorkers);
+            ManualResetEvent release = new ManualResetEvent(false);
+            for (int i = 0; i < iWorkers; i++)
+                ThreadPool.QueueUserWorkItem(o => { busy.Signal(); release.WaitOne(); });
+            Assert.True(busy.Wait(10000));
+            Ui(form, () => tc.SelectedIndex = 1);
+            Ui(form, () => tc.SelectedIndex = 2);
+            release.Set();
+            Assert.True(WaitFor(() => Ui(form, () => cvpX.DVObj == null), 5));
+            Assert.Single(Calls(vdX), "get_LiveClose(0)");
+            // Page Z, preloaded while X closed, shows the same Cam2.
+            Assert.Equal("get_LiveOpen(0,127.0.0.1,5,u4,p4)", Calls(Page(form, 2)[0].DVObj).Last());
+        });
+    }
+
+    [Fact]
+    public void SinglePageLayout_PlaysItsPage() { InChild(nameof(SinglePageLayout_PlaysItsPage_)); }
+
+    private static void SinglePageLayout_PlaysItsPage_()
+    {
+        Run(new[] { "0", "9552", "9590" }, form =>
+        {
+            // Two ticks of its 1 s duration pass too.
+            Thread.Sleep(2500);
+            Assert.Equal("get_LiveOpen(0,127.0.0.1,6,u5,p5)", Calls(Page(form, 0).Single().DVObj).Last());
+        });
+    }
+
+    [Fact]
     public void HoveredDevice_GetsARedFrame_OthersWhite() { InChild(nameof(HoveredDevice_GetsARedFrame_OthersWhite_)); }
 
     private static void HoveredDevice_GetsARedFrame_OthersWhite_()
