@@ -35,7 +35,8 @@ namespace TalraLix
         private MySQL_DataAccess da = new MySQL_DataAccess();
 
         /// <summary>
-        /// Makes timer ticks and RenewAllMjpeg run one at a time.
+        /// Makes poll ticks and RenewAllMjpeg run one at a time. The stream health check runs on
+        /// the form's thread, as the layout does.
         /// </summary>
         private object syncRoot = new object();
 
@@ -46,7 +47,8 @@ namespace TalraLix
         
         /// <summary>
         /// "0" means nothing is selected. The Pre* fields hold the last polled values from
-        /// selections, which are compared with Current* every second.
+        /// selections, which are compared with Current* every second. Area and device start as
+        /// the arguments, so only a selection other than the one started with changes the grid.
         /// </summary>
         private string strPreAreaId = "0";
         private string strPreDeviceId = "0";
@@ -147,6 +149,8 @@ namespace TalraLix
                 {
                     strCurrentAreaId = arr[1];
                     strCurrentDeviceId = arr[2];
+                    strPreAreaId = arr[1];
+                    strPreDeviceId = arr[2];
                     if (arr.Length > 3) strCurrentGroupId = arr[3];
                     if (arr.Length > 4) strUserId_ = arr[4];
                     if (arr.Length > 5) bIsFull_ = Convert.ToBoolean(arr[5]);
@@ -232,11 +236,13 @@ namespace TalraLix
                 imgOperating = Resources.operating;
 
                 // System.Timers timers fire on thread-pool threads. The selection and event poll
-                // runs every 1 s, and the stream health check every 5 s. Neither starts here: the
-                // poll starts in Load, and the health check once a camera grid is built.
+                // runs every 1 s there, and the stream health check every 5 s on the form's thread,
+                // where the channel list and buttons are changed. Neither starts here: the poll
+                // starts in Load, and the health check once a camera grid is built.
                 tCheckEMAP = new System.Timers.Timer(1000);
                 tCheckEMAP.Elapsed += new System.Timers.ElapsedEventHandler(tCheckEMAP_Elapsed);
                 tCheckMjpegStatus = new System.Timers.Timer(5000);
+                tCheckMjpegStatus.SynchronizingObject = this;
                 tCheckMjpegStatus.Elapsed += new System.Timers.ElapsedEventHandler(tCheckMjpegStatus_Elapsed);
                 dtUserOperaitionTime = new DateTime();
             }
@@ -605,6 +611,12 @@ namespace TalraLix
                 if (bNeedPresetCamera)
                     DoPresetCamera();
 
+                // A new device takes priority over a new area, as at start.
+                if (bNeedChangeDevice)
+                    DoPlaySingleDevice("Changing to Device..");
+                else if (bNeedChangeArea)
+                    DoPlayAreaDevices("Changing Area..");
+
                 if (bNeedChangeHover)
                     DoChangeChannelBorder(strCurrentHoverDeviceId);
 
@@ -812,11 +824,15 @@ namespace TalraLix
             }
 
             // The list is created before the layout is queued, because BeginInvoke may run the
-            // layout later.
+            // layout later. Without a setting row there is no area, and a single empty
+            // placeholder cell is built.
             lstChannelPlay = new List<ChannelPlay>();
             UIThreadWork(this, delegate()
                 {
-                    SetLayoutByPreSetting();
+                    if (lstPlayAreaDevices.Count > 0)
+                        SetLayoutByPreSetting();
+                    else
+                        SetupInitialGUI();
                 });
         }
 
@@ -1169,8 +1185,8 @@ namespace TalraLix
                 iY = 1;
             }
 
-            // SetLayoutView is reached from timer and wait-window threads, and the grid must be
-            // built on the form's thread.
+            // SetLayoutView is reached from wait-window threads and the form's thread, and the
+            // grid must be built on the form's thread.
             UIThreadWork(this, delegate()
                 {
                     SetupGUI(iX, iY, dt);
@@ -1265,7 +1281,7 @@ namespace TalraLix
                         tlpLive.Controls.Remove(lstChannelPlay[i].btnMJPEG);
 
                         Button btnMJPEG = new Button();
-                        lstChannelPlay[i].btnMJPEG = new Button();
+                        lstChannelPlay[i].btnMJPEG = btnMJPEG;
 
                         btnMJPEG.Dock = System.Windows.Forms.DockStyle.Fill;
                         btnMJPEG.FlatStyle = FlatStyle.Flat;
@@ -1491,7 +1507,9 @@ namespace TalraLix
             {
                 DataRow dr = dt.Rows[i];
 
-                if (dr["device_id"].ToString() != "0")
+                // A device without a media-server row has no port and no camera to tune; its cell
+                // is left empty.
+                if (dr["device_id"].ToString() != "0" && dr["SourcePort"].ToString() != "")
                 {
                     int iPort = Convert.ToInt32(dr["SourcePort"].ToString());
 

@@ -40,6 +40,8 @@ namespace TalraLix
 
         public bool bIsShow = false;
 
+        private string strPreAreaId = "0";
+        private string strPreDeviceId = "0";
         private string strPreHoverDeviceId = "0";
         private string strPrePTZId = "0";
         private string strPrePresetId = "0";
@@ -102,6 +104,8 @@ namespace TalraLix
                 {
                     strCurrentAreaId = arr[1];
                     strCurrentDeviceId = arr[2];
+                    strPreAreaId = arr[1];
+                    strPreDeviceId = arr[2];
                     if (arr.Length > 3) strCurrentGroupId = arr[3];
                     if (arr.Length > 4) strUserId_ = arr[4];
                     if (arr.Length > 5) bIsFull_ = Convert.ToBoolean(arr[5]);
@@ -288,8 +292,10 @@ namespace TalraLix
             return dt;
         }
 
-        private bool GetCurrentSelections(out bool bNeedChangeHover, out int iShowHintIndex, out bool bNeedPresetCamera)
+        private bool GetCurrentSelections(out bool bNeedChangeArea, out bool bNeedChangeDevice, out bool bNeedChangeHover, out int iShowHintIndex, out bool bNeedPresetCamera)
         {
+            bNeedChangeArea = false;
+            bNeedChangeDevice = false;
             bNeedChangeHover = false;
             bNeedPresetCamera = false;
             iShowHintIndex = 0;
@@ -306,6 +312,13 @@ namespace TalraLix
                 strCurrentPresetId = dr["presetid"].ToString();
             }
 
+            // A new area or device other than "0" is shown, as in AdvNewPlayer; the first poll
+            // compares with the area and device of the arguments.
+            if (strCurrentAreaId != "0" && strPreAreaId != strCurrentAreaId)
+                bNeedChangeArea = true;
+            if (strCurrentDeviceId != "0" && strPreDeviceId != strCurrentDeviceId)
+                bNeedChangeDevice = true;
+
             // 1: a new PTZ id pauses that camera; 2: PTZ back to "0" resumes paused cells.
             if (strCurrentPTZId != "0")
             {
@@ -321,6 +334,8 @@ namespace TalraLix
             if (strPreHoverDeviceId != strCurrentHoverDeviceId)
                 bNeedChangeHover = true;
 
+            strPreAreaId = strCurrentAreaId;
+            strPreDeviceId = strCurrentDeviceId;
             strPreHoverDeviceId = strCurrentHoverDeviceId;
             strPrePTZId = strCurrentPTZId;
             strPrePresetId = strCurrentPresetId;
@@ -363,13 +378,21 @@ namespace TalraLix
 
         private void DoCheckLive()
         {
+            bool bNeedChangeArea = false;
+            bool bNeedChangeDevice = false;
             bool bNeedChangeHover = false;
             bool bNeedPresetCamera = false;
             int idoChangeToHint = 0;
-            if (GetCurrentSelections(out bNeedChangeHover, out idoChangeToHint, out bNeedPresetCamera))
+            if (GetCurrentSelections(out bNeedChangeArea, out bNeedChangeDevice, out bNeedChangeHover, out idoChangeToHint, out bNeedPresetCamera))
             {
                 if (bNeedPresetCamera)
                     DoPresetCamera();
+
+                // A new device takes priority over a new area, as at start.
+                if (bNeedChangeDevice)
+                    WaitWindow.Show(DoPlaySingleChannel, "Changing to Device..");
+                else if (bNeedChangeArea)
+                    WaitWindow.Show(DoPlayAllChannel, "Changing Area..");
 
                 if (bNeedChangeHover)
                     DoChangeChannelBorder(strCurrentHoverDeviceId);
@@ -488,6 +511,20 @@ namespace TalraLix
 
             bIsEventPlaying = false;
         }
+
+        public void DoPlaySingleChannel(object sender, WaitWindowEventArgs e)
+        {
+            DataTable dt = GetSingleDeviceInfo(strCurrentDeviceId);
+            if (dt.Rows.Count > 0)
+                SetLayoutView(dt);
+        }
+
+        public void DoPlayAllChannel(object sender, WaitWindowEventArgs e)
+        {
+            DataTable dt = GetAreaDevice(strCurrentAreaId);
+            if (dt.Rows.Count > 0)
+                SetLayoutView(dt);
+        }
         #endregion
 
         #region Layout
@@ -582,6 +619,7 @@ namespace TalraLix
             DoStopAllChannel();
 
             Controls.Remove(tlpLive);
+            tlpLive.Dispose();
             tlpLive = NewGrid(iX, iY, TableLayoutPanelCellBorderStyle.Inset);
             Controls.Add(tlpLive);
 
@@ -626,9 +664,13 @@ namespace TalraLix
                 iChannels_ = iStart;
             }
 
+            // Without a setting row there is no area: a single empty placeholder cell.
             UIThreadWork(this, delegate()
                 {
-                    SetLayoutByPreSetting();
+                    if (lstPlayAreaDevices.Count > 0)
+                        SetLayoutByPreSetting();
+                    else
+                        SetupInitialGUI();
                 });
         }
 

@@ -198,9 +198,10 @@ namespace TalraLix
                 // check selection
                 GetCurrentSelections(out bChangeArea, out bChangeDevice);
                 
-                // The device takes priority. If area and device change in the same poll, the area
-                // change is already stored as seen and is not reported again.
-                if (bChangeDevice)
+                // A selected device takes priority. If a device is selected and the area changes in
+                // the same poll, the area change is already stored as seen and is not reported
+                // again; a device cleared to "0" leaves the area change to be shown.
+                if (bChangeDevice && strCurrentDeviceId != "0")
                     DoPlaySingleDevice();
                 else if (bChangeArea)
                     DoPlayAreaDevices("Changing area...");
@@ -317,8 +318,11 @@ namespace TalraLix
             // left as it is.
             if (iX > 0 && iY > 0)
             {
+                // The queued rebuild gets the count of the query that gave dt, not of a later one.
+                int iCount = iChannels_;
                 UIThreadWork(this, delegate()
                 {
+                    iChannels_ = iCount;
                     DoReuseSetupGUI(iX, iY, dt);
                 });
             }
@@ -333,13 +337,16 @@ namespace TalraLix
         { 
             //Stop all Channel
             DoStopAllChannel();
+            foreach (ChannelPlay cp in lstChannelPlay)
+                cp.strDeviceId = "";
             int iIndex = 0;
             for (int x = 0; x < tlpLive.RowCount; x++)
             {
                 for (int y = 0; y < tlpLive.ColumnCount; y++)
-                    tlpLive.Controls.Remove(lstChannelPlay[iIndex].btnMJPEG);
+                    tlpLive.Controls.Remove(lstChannelPlay[iIndex++].btnMJPEG);
             }
             this.Controls.Remove(tlpLive);
+            tlpLive.Dispose();
 
 
 

@@ -42,13 +42,13 @@ public sealed class Rig : IDisposable
         try
         {
             Sql("INSERT INTO privilege_device_group (device_group_id, is_NVR, device_channels, best_quality, high_quality, middle_quality, remote_quality) VALUES ('9380',0,1,'Q1','Q2','Q3','Q4'),('9381',1,2,'','','','')");
-            Sql("INSERT INTO privilege_device (device_id, device_name, device_args, device_group_id) VALUES ('9301','Lobby',NULL,'9380'),('9302','Yard','ResolutionIndependent','9380'),('9303','Gate','','9380'),('9304','Dead','','9380'),('9310','Recorder','','9381'),('9311','Rec 1','','9381'),('9312','Rec 2','','9381')");
+            Sql("INSERT INTO privilege_device (device_id, device_name, device_args, device_group_id) VALUES ('9301','Lobby',NULL,'9380'),('9302','Yard','ResolutionIndependent','9380'),('9303','Gate','','9380'),('9304','Dead','','9380'),('9305','Spare','','9380'),('9310','Recorder','','9381'),('9311','Rec 1','','9381'),('9312','Rec 2','','9381')");
             Sql("INSERT INTO privilege_device_additional (device_id) SELECT device_id FROM privilege_device WHERE device_id LIKE '93__'");
             Sql("INSERT INTO avmediaserver (DeviceId, SourceIp, SourcePort, SourceUserId, SourceUserPw, SourceCh) VALUES ('9301','127.0.0.1',@p0,'admin','pw','/ch1'),('9302','127.0.0.1',@p0,'admin','pw','/ch1'),('9303','127.0.0.1',@p0,'admin','pw','/ch1')," +
                 "('9304','127.0.0.1',@p1,'admin','pw','/ch1'),('9310','127.0.0.1',@p2,'admin','pw','/ch0'),('9311','127.0.0.1',@p2,'admin','pw','/ch1'),('9312','127.0.0.1',@p2,'admin','pw','/ch2')", Cam.Port, DeadCam.Port, Recorder.Port);
             Sql("INSERT INTO privilege_device_area_mapping (area_id, device_id) VALUES ('9355','9301'),('9355','9302'),('9355','9303'),('9356','9301'),('9356','9302'),('9356','9304')");
-            Sql("INSERT INTO nvr_setting (nvr_id, play_path) VALUES ('9370','2,1')");
-            Sql("INSERT INTO nvr_camera_mapping (nvr_id, device_id) VALUES ('9370','9301'),('9370','0'),('9370','9303')");
+            Sql("INSERT INTO nvr_setting (nvr_id, play_path) VALUES ('9370','2,1'),('9372','7')");
+            Sql("INSERT INTO nvr_camera_mapping (nvr_id, device_id) VALUES ('9370','9301'),('9370','0'),('9370','9303'),('9372','9305'),('9372','9301')");
             Sql("INSERT INTO privilege_controller_user (user_controller_id, emap_pos) VALUES ('9390','1,2,3,4')");
         }
         catch
@@ -73,8 +73,8 @@ public sealed class Rig : IDisposable
         foreach (string strTable in new[] { "privilege_device", "privilege_device_additional", "privilege_device_area_mapping", "av_status_log" })
             Sql("DELETE FROM " + strTable + " WHERE device_id LIKE '93__'");
         Sql("DELETE FROM avmediaserver WHERE DeviceId LIKE '93__'");
-        Sql("DELETE FROM nvr_setting WHERE nvr_id = '9370'");
-        Sql("DELETE FROM nvr_camera_mapping WHERE nvr_id = '9370'");
+        Sql("DELETE FROM nvr_setting WHERE nvr_id LIKE '937_'");
+        Sql("DELETE FROM nvr_camera_mapping WHERE nvr_id LIKE '937_'");
         Sql("DELETE FROM privilege_controller_user WHERE user_controller_id = '9390'");
         Select();
     }

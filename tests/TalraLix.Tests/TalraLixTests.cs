@@ -211,8 +211,56 @@ public class TalraLixTests : IClassFixture<Rig>
             rig.Select(strArea: "9355");
             Assert.True(Rig.Until(() => f.Controls.OfType<TableLayoutPanel>().Single().ColumnCount == 2 && rig.Cam.Saw("Video.cgi?media=MJPEG&resolution=CIF")));
             Assert.Equal(3, Rig.All(f).OfType<Button>().Count(b => b.Name.StartsWith("93")));
+            // 9304 alone, then 9303 (shown by the area before, not now) is shown too.
+            rig.Select(strDevice: "9304", strArea: "9355");
+            Assert.True(Rig.Until(() => f.Controls.OfType<TableLayoutPanel>().Single().ColumnCount == 1));
+            rig.Select(strDevice: "9303", strArea: "9355");
+            Assert.True(Rig.Until(() => f.Controls.OfType<TableLayoutPanel>().Single().Controls.OfType<Button>().Any(b => b.Name == "9303")));
         }
         finally { f.DoStopAllChannel(); Done(f); }
+    }
+
+    [Fact]
+    public void AreaAndDeviceSelection_Regrid()
+    {
+        AdvNewPlayer f = Show(new AdvNewPlayer(new[] { "0", "9356", "0", "0", "9390", "true" }));
+        try
+        {
+            rig.Select(strArea: "9355");
+            Assert.True(Rig.Until(() => Rig.All(f).OfType<Button>().Any(b => b.Name == "9303")));
+            rig.Select(strArea: "9355", strDevice: "9304");
+            Assert.True(Rig.Until(() => Rig.All(f).OfType<Button>().Select(b => b.Name).SequenceEqual(new[] { "9304" })));
+        }
+        finally { f.DoStopAllChannel(); Done(f); rig.Select(); }
+
+        AdvVDPlayer v = Show(new AdvVDPlayer(new[] { "0", "9355", "0", "0", "9390", "true" }));
+        try
+        {
+            Assert.True(Rig.Until(() => Rig.Decoders(v).Count == 3));
+            rig.Select(strArea: "9356");
+            Assert.True(Rig.Until(() => Rig.Decoders(v).Any(d => d.Name == "9304")));
+            rig.Select(strArea: "9356", strDevice: "9303");
+            Assert.True(Rig.Until(() => Rig.Decoders(v).Count == 1 && Rig.Decoders(v)[0].Name == "9303"));
+        }
+        finally { Done(v); }
+    }
+
+    [Fact]
+    public void NvrLayouts_MissingSetting_DeviceWithoutMediaServer()
+    {
+        AdvNewPlayer f = Show(new AdvNewPlayer(new[] { "0", "0", "0", "0", "9390", "true", "9371" }));
+        try { Assert.Equal("0", Rig.All(f).OfType<Button>().Single().Name); }
+        finally { Done(f); }
+
+        // "7" of 9305 (no avmediaserver row) and 9301: the pool thread's tuning goes past 9305 to
+        // 9301 (level 3), where the program would have ended.
+        f = Show(new AdvNewPlayer(new[] { "0", "0", "0", "0", "9390", "true", "9372" }));
+        try { Assert.True(Rig.Until(() => rig.Cam.Saw("Resolution.Width=352"))); }
+        finally { f.DoStopAllChannel(); Done(f); }
+
+        AdvVDPlayer v = Show(new AdvVDPlayer(new[] { "0", "0", "0", "0", "9390", "true", "9371" }));
+        try { Assert.Equal("0", Rig.All(v).OfType<Panel>().Single(p => !(p is TableLayoutPanel)).Name); }
+        finally { Done(v); }
     }
 
     [Fact]
