@@ -746,7 +746,7 @@ namespace TalraLix
             // not stack wait windows.
             if (!bIsEventPlaying)
             {
-                var result = WaitWindow.Show(DoPlayEventChannel, strMsg);
+                WaitWindow.Show(DoPlayEventChannel, strMsg);
             } 
         }
 
@@ -754,13 +754,13 @@ namespace TalraLix
         {
             if (!bIsSinglePlaying)
             {
-                var result = WaitWindow.Show(DoPlaySingleChannel, strMsg, strCurrentDeviceId);
+                WaitWindow.Show(DoPlaySingleChannel, strMsg, strCurrentDeviceId);
             } 
         }
 
         private void DoPlayAreaDevices(string strMsg)
         {
-            var result = WaitWindow.Show(DoPlayAllChannel, strMsg, strCurrentAreaId);
+            WaitWindow.Show(DoPlayAllChannel, strMsg, strCurrentAreaId);
         }
 
         /// <summary>

@@ -497,7 +497,7 @@ namespace TalraLix
             // Skipped while an event layout is still running.
             if (!bIsEventPlaying)
             {
-                var result = WaitWindow.Show(DoPlayEventChannel, strMsg);
+                WaitWindow.Show(DoPlayEventChannel, strMsg);
             }
         }
 

@@ -150,8 +150,8 @@ namespace TalraLix
         private void ResetSelections()
         {
             // No WHERE clause, so every row of the shared table is cleared.
-            string selectString = string.Format("UPDATE selections SET areaid='0', deviceid='0', eventid='0'");
-            da.UpdateRemoteInfoData(selectString, strSelectionIp_, strSelectionPort_);  
+            string updateString = string.Format("UPDATE selections SET areaid='0', deviceid='0', eventid='0'");
+            da.UpdateRemoteInfoData(updateString, strSelectionIp_, strSelectionPort_);  
         }
         
         /// <summary>
@@ -212,13 +212,13 @@ namespace TalraLix
         private void DoPlaySingleDevice()
         { 
             string strMsg = string.Format("Changing to selected device...");
-            object o = WaitWindow.Show(new EventHandler<WaitWindowEventArgs>(DoPlaySingleChannel), strMsg, new object[] { strCurrentDeviceId });
+            WaitWindow.Show(new EventHandler<WaitWindowEventArgs>(DoPlaySingleChannel), strMsg, new object[] { strCurrentDeviceId });
         }
 
 
         private void DoPlayAreaDevices(string strMsg)
         {
-            object o = WaitWindow.Show(new EventHandler<WaitWindowEventArgs>(DoPlayAllChannel), strMsg, new object[] { strCurrentAreaId });
+            WaitWindow.Show(new EventHandler<WaitWindowEventArgs>(DoPlayAllChannel), strMsg, new object[] { strCurrentAreaId });
         }
 
 
@@ -600,7 +600,7 @@ namespace TalraLix
         {
             bIsShow = true;
             
-            DataTable dtDevices = GetAreaDevice(strCurrentAreaId);
+            GetAreaDevice(strCurrentAreaId);
             UIThreadWork(this, delegate()
             {
                 // Must run before the first area load, because DoReuseSetupGUI indexes into the 36
