@@ -24,7 +24,7 @@ namespace EventMonitorCommon.Define
                     // Every child of the page element whose id is "EventMonitor" becomes one
                     // entry; its id attribute names the property and its value attribute gives the
                     // text.
-                    var pages = (from el in XDocument.Load(strFilename).Elements("languageSetting").Elements("page") where (string)el.Attribute("id") == "EventMonitor" select el).Elements();
+                    var entries = (from el in XDocument.Load(strFilename).Elements("languageSetting").Elements("page") where (string)el.Attribute("id") == "EventMonitor" select el).Elements();
                     XmlWriterSettings xmlSettings = new System.Xml.XmlWriterSettings();
                     xmlSettings.Indent = true;
                     xmlSettings.OmitXmlDeclaration = false;
@@ -37,8 +37,8 @@ namespace EventMonitorCommon.Define
                         // document.
                         writer.WriteStartElement("LocaLization");
 
-                        foreach (var page in pages)
-                            writer.WriteElementString((string)page.Attribute("id"), (string)page.Attribute("value"));
+                        foreach (var entry in entries)
+                            writer.WriteElementString((string)entry.Attribute("id"), (string)entry.Attribute("value"));
 
                         writer.WriteEndElement();
                     }
