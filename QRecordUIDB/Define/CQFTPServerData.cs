@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using QNetwork.Protocol.FTP;
-using QRecordUIDB.Define.FTP;
 
 namespace QRecordUIDB.Define
 {

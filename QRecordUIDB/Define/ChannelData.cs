@@ -6,9 +6,6 @@ using System.Collections.ObjectModel;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows;
-using QRecordUIDB.Patterns.Commnad;
-using QRecordUIDB.Define.GB28181;
-using QRecordUIDB.ManualProgressCmd;
 
 namespace QRecordUIDB.Define
 {
