@@ -83,7 +83,7 @@ namespace QRecordUIDB.Define.Cache
             if (ret)
             {
                 // Reached only when both Videos counts are equal.
-                for (int index = 0; index < (int)src.Videos.Count; index++)
+                for (int index = 0; index < src.Videos.Count; index++)
                 {
                     if (!src.Videos[index].Equals(dst.Videos[index]))
                     {
