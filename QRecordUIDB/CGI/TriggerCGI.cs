@@ -31,37 +31,37 @@ namespace QRecordUIDB.CGI
                 var returnstr = "";
                 if (HTTP_Get(url, "", ref returnstr))
                 {
-                    var strArray = GetItemValue(returnstr, "Capability.Remote.Event.Trigger.Method=");
-                    foreach (var item in strArray)
+                    var methods = GetItemValue(returnstr, "Capability.Remote.Event.Trigger.Method=");
+                    foreach (var item in methods)
                     {
                         // Skips any item that contains the name of a trigger already added, in any
                         // case, so repeated or overlapping names are added once.
                         if (!data.Triggers.Any(x => item.ToUpperInvariant().Contains(x.Name.ToUpperInvariant())))
                         {
-                            var aa = new QRecordUIDB.Define.Cache.CQCameraTriggerCacheData();
+                            var trigger = new QRecordUIDB.Define.Cache.CQCameraTriggerCacheData();
                             // MOTION and ALARM are stored capitalized as "Motion" and "Alarm" to
                             // match the Notification.Trigger.<Name> keys read below; other names
                             // are kept as sent.
                             if (item.ToUpperInvariant() == "MOTION")
                             {
-                                aa.Name = item.ToLower();
-                                char index = aa.Name[0];
-                                aa.Name = aa.Name .Remove(0, 1);
-                                aa.Name = index.ToString().ToUpperInvariant() + aa.Name;
+                                trigger.Name = item.ToLower();
+                                char first = trigger.Name[0];
+                                trigger.Name = trigger.Name .Remove(0, 1);
+                                trigger.Name = first.ToString().ToUpperInvariant() + trigger.Name;
                             }
                             else if (item.ToUpperInvariant() == "ALARM")
                             {
-                                aa.Name = item.ToLower();
-                                char index = aa.Name[0];
-                                aa.Name = aa.Name.Remove(0, 1);
-                                aa.Name = index.ToString().ToUpperInvariant() + aa.Name;
+                                trigger.Name = item.ToLower();
+                                char first = trigger.Name[0];
+                                trigger.Name = trigger.Name.Remove(0, 1);
+                                trigger.Name = first.ToString().ToUpperInvariant() + trigger.Name;
                                
                             }
                             else
                             {
-                                aa.Name = item;
+                                trigger.Name = item;
                             }
-                            data.Triggers.Add(aa);
+                            data.Triggers.Add(trigger);
                         }
                     }
 
