@@ -255,15 +255,15 @@ namespace QRecordUIDB.CGI
                             foreach (var item in cache.Videos)
                             {
                                 //Quality
-                                var returnstr1 = "";
-                                GetItemValue(returnstr, "Video.I0.H264." + item.Resolution + ".Quality=", ref returnstr1);
-                                item.Quality = returnstr1;
+                                var quality = "";
+                                GetItemValue(returnstr, "Video.I0.H264." + item.Resolution + ".Quality=", ref quality);
+                                item.Quality = quality;
                                     
-                                var resolutions = GetItemValue(returnstr, "Video.I0.H264." + item.Resolution + ".MaxBitrate=");
-                                if (resolutions.Count() == 1)
+                                var values = GetItemValue(returnstr, "Video.I0.H264." + item.Resolution + ".MaxBitrate=");
+                                if (values.Count() == 1)
                                 {
                                     int i = 0;
-                                    if (Int32.TryParse(resolutions[0], out i))
+                                    if (Int32.TryParse(values[0], out i))
                                     {
                                         item.BitRate = i;
                                     }
@@ -281,11 +281,11 @@ namespace QRecordUIDB.CGI
                                 }
                                 
                                 {
-                                    resolutions = GetItemValue(returnstr, "Video.I0.H264." + item.Resolution+ ".Framerate=");
-                                    if (resolutions.Count() == 1)
+                                    values = GetItemValue(returnstr, "Video.I0.H264." + item.Resolution+ ".Framerate=");
+                                    if (values.Count() == 1)
                                     {
                                         int i = 0;
-                                        if (Int32.TryParse(resolutions[0], out i))
+                                        if (Int32.TryParse(values[0], out i))
                                         {
                                             item.FrameRate = i;
                                         }
@@ -315,8 +315,8 @@ namespace QRecordUIDB.CGI
                         HTTP_Post("http://" + IP + ":" + Port.ToString() + "/cgi-bin/user/Config.cgi", "action=get&category=Media.*", ref returnstr);
                         Trace.WriteLine("GetConfig: " + returnstr);
 
-                        var resolutions1_1 = GetItemValue(returnstr, "Media.Profiles.VideoResolution.Value=");
-                        cache.Resolutions_Camera.AddRange(resolutions1_1);
+                        var resolutions = GetItemValue(returnstr, "Media.Profiles.VideoResolution.Value=");
+                        cache.Resolutions_Camera.AddRange(resolutions);
                         // Only profiles 1 to 4 are read, and only those encoded as H264 or H265 go
                         // into the cache.
                         for (int i = 1; i <= 4; i++)
@@ -330,8 +330,8 @@ namespace QRecordUIDB.CGI
                                 var data = new QRecordUIDB.Define.Cache.CQCameraVideoCacheData();
 
                                 //encodings
-                                var resolutions1 = GetItemValue(returnstr, string.Format("Media.Profiles.Profile{0}.VideoEncoderConfiguration.EncodingList=", i));
-                                data.Encodings.AddRange(resolutions1);
+                                var values = GetItemValue(returnstr, string.Format("Media.Profiles.Profile{0}.VideoEncoderConfiguration.EncodingList=", i));
+                                data.Encodings.AddRange(values);
 
                                 data.Encoding = encoding;
                                 data.NickName = string.Format("profile{0}", i);
@@ -342,11 +342,11 @@ namespace QRecordUIDB.CGI
                                 data.Quality = encoding ;
                                 
                                 //bitratelimit
-                                resolutions1 = GetItemValue(returnstr, id + ".VideoEncoderConfiguration.RateControl.BitrateLimit=");
-                                if (resolutions1.Count() == 1)
+                                values = GetItemValue(returnstr, id + ".VideoEncoderConfiguration.RateControl.BitrateLimit=");
+                                if (values.Count() == 1)
                                 {
                                     int j = 0;
-                                    if (Int32.TryParse(resolutions1[0], out j))
+                                    if (Int32.TryParse(values[0], out j))
                                     {
                                         data.BitRate = j;
                                     }
@@ -361,11 +361,11 @@ namespace QRecordUIDB.CGI
                                 }
                                 //framelimit
                                 {
-                                    resolutions1 = GetItemValue(returnstr, id + ".VideoEncoderConfiguration.RateControl.FrameRateLimit=");
-                                    if (resolutions1.Count() == 1)
+                                    values = GetItemValue(returnstr, id + ".VideoEncoderConfiguration.RateControl.FrameRateLimit=");
+                                    if (values.Count() == 1)
                                     {
                                         int j = 0;
-                                        if (Int32.TryParse(resolutions1[0], out j))
+                                        if (Int32.TryParse(values[0], out j))
                                         {
                                             data.FrameRate = j;
                                         }
@@ -398,8 +398,8 @@ namespace QRecordUIDB.CGI
                             HTTP_Post(url_362_3, "action=get", ref returnstr1);
 
                         }
-                        var resolutions1_1 = GetItemValue(returnstr1, "Capability.Video.Resolution=");
-                        cache.Resolutions_Camera.AddRange(resolutions1_1);
+                        var resolutions = GetItemValue(returnstr1, "Capability.Video.Resolution=");
+                        cache.Resolutions_Camera.AddRange(resolutions);
 
                         var data = new QRecordUIDB.Define.Cache.CQCameraVideoCacheData();
                         data.NickName = "H264";
