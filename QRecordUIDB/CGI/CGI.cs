@@ -311,13 +311,13 @@ namespace QRecordUIDB.CGI
             // that line comes first.
             if (src.Contains(item))
             {
-                var data1 = src.Remove(0, src.IndexOf(item) + item.Length);
-                int end = data1.IndexOf("\n");
+                var data = src.Remove(0, src.IndexOf(item) + item.Length);
+                int end = data.IndexOf("\n");
                 if (end >= 0)
                 {
-                    data1 = data1.Remove(end);
+                    data = data.Remove(end);
                 }
-                return data1.Split(new string[] { "," }, StringSplitOptions.None);
+                return data.Split(new string[] { "," }, StringSplitOptions.None);
             }
             return new string[0];
 
