@@ -124,8 +124,7 @@ namespace QRecordUIDB.Define
             get {
                 // Camera record folder plus stream key, ending in a separator. Example:
                 // "D:\Rec\5\" with Key 2 gives "D:\Rec\5\2\".
-                string ret = string.Format(@"{0}{1}\", Camera_Parent.RecordFolder, Key);
-                return ret;
+                return string.Format(@"{0}{1}\", Camera_Parent.RecordFolder, Key);
             }
         }
 

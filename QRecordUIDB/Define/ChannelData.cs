@@ -26,8 +26,7 @@ namespace QRecordUIDB.Define
         public override string ToString()
         {
             // Shows only the low source URL.
-            string ret = string.Format("SourceURL_L:{0}", SourceURL_L);
-            return ret;
+            return string.Format("SourceURL_L:{0}", SourceURL_L);
         }
     }
 
@@ -321,8 +320,7 @@ namespace QRecordUIDB.Define
             get {
                 // SaveDir must end in a separator, since none is added here. Example: the default
                 // "C:\" with key 7 gives "C:\7\".
-                string ret = string.Format("{0}{1}\\", m_SaveDir, IPData.Key);
-                return ret;
+                return string.Format("{0}{1}\\", m_SaveDir, IPData.Key);
             }
         }
 
