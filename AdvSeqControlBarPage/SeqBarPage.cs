@@ -117,21 +117,20 @@ namespace AdvSeqControlBarPage
 
             int iScreenX = 700;
             int iScreenY = 300;
-            int iScreenH = layoutWidth;
+            int iScreenW = layoutWidth;
             // The 35 px taken off the height is the bar's own height, so the view area ends where
             // the bar begins: 300 + 465 = 765, the bar's Y.
-            int iScreenW = layoutHeight - 35;
+            int iScreenH = layoutHeight - 35;
 
             // The order is X, Y, layoutWidth, then the reduced height, giving "700,300,700,465".
             // The string has no spaces, so the space split in DoStartBlockLiveProcess keeps it as
             // one argument.
-            strRet = string.Format("{0},{1},{2},{3}", iScreenX.ToString(), iScreenY.ToString(), iScreenH.ToString(), iScreenW.ToString());
-            // DoPlayTargetBlock places the shown viewer on the same rectangle. iScreenH holds the
-            // width (700) and iScreenW the height (465), as in the string above.
+            strRet = string.Format("{0},{1},{2},{3}", iScreenX.ToString(), iScreenY.ToString(), iScreenW.ToString(), iScreenH.ToString());
+            // DoPlayTargetBlock places the shown viewer on the same rectangle.
             iViewX = iScreenX;
             iViewY = iScreenY;
-            iViewWidth = iScreenH;
-            iViewHeight = iScreenW;
+            iViewWidth = iScreenW;
+            iViewHeight = iScreenH;
 
             Debug.WriteLine(string.Format("Sequence Screen Info: {0}", strRet));
 
