@@ -348,19 +348,19 @@ namespace AdvSeqControlBarPage
                     // Once a display_config row exists, each list must have three entries. Colours
                     // are hex without '#', for example "FFFFFF,A0A0A0,000000". The defaults above
                     // apply only when there is no row.
-                    string[] arr = dr["osd_colors"].ToString().Split(',');
-                    this.colorFont = ColorTranslator.FromHtml("#" + arr[0]);
-                    this.colorTopGradient = ColorTranslator.FromHtml("#" + arr[1]);
-                    this.colorBottomGradient = ColorTranslator.FromHtml("#" + arr[2]);
+                    string[] arrOsdColors = dr["osd_colors"].ToString().Split(',');
+                    this.colorFont = ColorTranslator.FromHtml("#" + arrOsdColors[0]);
+                    this.colorTopGradient = ColorTranslator.FromHtml("#" + arrOsdColors[1]);
+                    this.colorBottomGradient = ColorTranslator.FromHtml("#" + arrOsdColors[2]);
                     string[] arrOsdInfo = dr["osd_info"].ToString().Split(',');
                     this.iTime = int.Parse(arrOsdInfo[0]);
                     this.iRate = int.Parse(arrOsdInfo[1]);
                     this.iResolution = int.Parse(arrOsdInfo[2]);
 
-                    string[] arr2 = dr["ptz_osd_colors"].ToString().Split(',');
-                    this.colorFontPTZ = ColorTranslator.FromHtml("#" + arr2[0]);
-                    this.colorTopGradientPTZ = ColorTranslator.FromHtml("#" + arr2[1]);
-                    this.colorBottomGradientPTZ = ColorTranslator.FromHtml("#" + arr2[2]);
+                    string[] arrOsdColorsPTZ = dr["ptz_osd_colors"].ToString().Split(',');
+                    this.colorFontPTZ = ColorTranslator.FromHtml("#" + arrOsdColorsPTZ[0]);
+                    this.colorTopGradientPTZ = ColorTranslator.FromHtml("#" + arrOsdColorsPTZ[1]);
+                    this.colorBottomGradientPTZ = ColorTranslator.FromHtml("#" + arrOsdColorsPTZ[2]);
                     string[] arrOsdInfoPTZ = dr["ptz_osd_info"].ToString().Split(',');
                     this.iTimePTZ = int.Parse(arrOsdInfoPTZ[0]);
                     this.iRatePTZ = int.Parse(arrOsdInfoPTZ[1]);
