@@ -1185,11 +1185,9 @@ namespace AdvSeqControlBarPage
 
         private int GetDevicChNum(DataRow dr)
         {
-            int iResult = 0;
             // "/ch2" gives 2 and "0" gives 0. Any remainder that is not a whole number throws a
             // FormatException.
-            iResult = Convert.ToInt32(dr["SourceCh"].ToString().Replace("/ch", ""));
-            return iResult;
+            return Convert.ToInt32(dr["SourceCh"].ToString().Replace("/ch", ""));
         }
 
 
@@ -1210,9 +1208,8 @@ namespace AdvSeqControlBarPage
         private Uri GetDeviceRTSPPath(DataRow drDeviceInfo, int iChannels)
         {
             int chNum = GetDevicChNum(drDeviceInfo);
-            Uri uRTSPPath = new Uri(string.Format("rtsp://{0}:{1}/live/video/h264/pc/ch{2}",
+            return new Uri(string.Format("rtsp://{0}:{1}/live/video/h264/pc/ch{2}",
                                         drDeviceInfo["SourceIp"], drDeviceInfo["SourcePort"], chNum));
-            return uRTSPPath;
         }
         private Uri DeviceRTSPPath(DataRow drDeviceInfo)
         {
