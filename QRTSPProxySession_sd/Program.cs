@@ -38,11 +38,11 @@ namespace QRTSPProxySession_sd
                 if (args.Length > 0)
                 {
                     Trace.WriteLine(args[0]);
-                    var ss = args[0].Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
+                    var tokens = args[0].Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
                     // args[0] is split on spaces and its third token must be Base64 of a UTF-8 XML
                     // command. With fewer tokens this throws, no source is opened, and the input
                     // loop below still runs.
-                    commandString = Encoding.UTF8.GetString(Convert.FromBase64String(ss[2]));
+                    commandString = Encoding.UTF8.GetString(Convert.FromBase64String(tokens[2]));
 
                     Trace.WriteLine(commandString);
                 }
@@ -68,15 +68,15 @@ namespace QRTSPProxySession_sd
 
             while (true)
             {
-                var s = Console.ReadLine();
+                var line = Console.ReadLine();
                 // ReadLine returns null at end of input, so a closed stdin or an empty line ends
                 // the loop just as "X" or "EXIT" in any case does.
-                if (string.IsNullOrEmpty(s))
+                if (string.IsNullOrEmpty(line))
                 {
                     break;
                 }
 
-                var code = s.ToUpperInvariant();
+                var code = line.ToUpperInvariant();
                 if (code == "X" || code == "EXIT")
                 {
                     break;
@@ -85,7 +85,7 @@ namespace QRTSPProxySession_sd
                 Socket socket = null;
                 try
                 {
-                    var commandString = Encoding.UTF8.GetString(Convert.FromBase64String(s));
+                    var commandString = Encoding.UTF8.GetString(Convert.FromBase64String(line));
                     Trace.WriteLine(commandString);
 
                     using (var ms = new MemoryStream(Encoding.UTF8.GetBytes(commandString)))
