@@ -8,7 +8,6 @@ using System.Windows.Interop;
 using System.Windows.Media.Animation;
 using DataAccessLibrary;
 using QSearch_RecordData;
-using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 
 namespace HealthCheck
 {
