@@ -166,34 +166,34 @@ namespace HealthCheck
                     {
                         if (cnt < chNum)
                         {
-                            TextBlock txt = new TextBlock();
-                            txt.Foreground = (Brush)BrushConvert.ConvertFrom("#FF304468");
-                            txt.FontWeight = FontWeights.Bold;
-                            txt.Text = data.ListChannel[cnt].Ch.ToString();
-                            ListChNum.Add(txt);
+                            TextBlock txtChNum = new TextBlock();
+                            txtChNum.Foreground = (Brush)BrushConvert.ConvertFrom("#FF304468");
+                            txtChNum.FontWeight = FontWeights.Bold;
+                            txtChNum.Text = data.ListChannel[cnt].Ch.ToString();
+                            ListChNum.Add(txtChNum);
 
 
-                            TextBlock txt2      = new TextBlock();
-                            txt2.Foreground     = (Brush)BrushConvert.ConvertFrom("#FF304468");
+                            TextBlock txtChStat = new TextBlock();
+                            txtChStat.Foreground = (Brush)BrushConvert.ConvertFrom("#FF304468");
 
                             if (data.ListChannel[cnt].Stat == "Offline")
                             {
-                                txt2.Text       = "";
-                                txt2.ToolTip    = data.ListChannel[cnt].Stat;
+                                txtChStat.Text    = "";
+                                txtChStat.ToolTip = data.ListChannel[cnt].Stat;
                             }
                             else
                             {
-                                txt2.Text       = data.ListChannel[cnt].Stat;
-                                txt2.ToolTip    = data.ListChannel[cnt].Name;
+                                txtChStat.Text    = data.ListChannel[cnt].Stat;
+                                txtChStat.ToolTip = data.ListChannel[cnt].Name;
                             }
-                            ListChStat.Add(txt2);
+                            ListChStat.Add(txtChStat);
 
 
 
                             StackPanel panel        = new StackPanel();
                             panel.Orientation       = Orientation.Vertical;
-                            panel.Children.Add(txt);
-                            panel.Children.Add(txt2);
+                            panel.Children.Add(txtChNum);
+                            panel.Children.Add(txtChStat);
                             ListPanel.Add(panel);
 
 
