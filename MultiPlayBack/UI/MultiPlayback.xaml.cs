@@ -167,24 +167,24 @@ namespace MultiPlayBack.UI
                             //是否有最後時間
                             if (data.Type == MultiPlayBack.Define.PlaybackData.Types.Download)
                             {
-                                Boolean bo = false;
+                                Boolean hasTimeLeft = false;
                                 // A Download stream is reopened at the current time only if its
                                 // last known range ends later than that time. With an empty range
-                                // list, bo stays false and the stream stays closed.
+                                // list, hasTimeLeft stays false and the stream stays closed.
                                 if (data.Timeline.TotalDeviceData[data.Timeline.Index].Count > 0)
                                 {
                                     if (data.Timeline.TotalDeviceData[data.Timeline.Index].Last().End > data.Timeline.CurrentDateTime)
                                     {
-                                        bo = true;
+                                        hasTimeLeft = true;
                                     }
                                     else
                                     {
-                                        bo = false;
+                                        hasTimeLeft = false;
                                     }
                                 }
 
                                 //還有剩餘時間
-                                if (bo)
+                                if (hasTimeLeft)
                                 {
                                     OpenCGI(data, data.Timeline.CurrentDateTime);
                                 }
@@ -448,10 +448,10 @@ namespace MultiPlayBack.UI
                             avc2avi.OutputAVI = Path.ChangeExtension(m_CurrentExportData.DeviceList[i].DownloadFile, ".avi");
 
 
-                            var avc2avi_2 = new AVC2AVI_Interop.AVC2AVI();
-                            avc2avi_2.OnProgress1 += avc2avi_OnProgress1;
+                            var converter = new AVC2AVI_Interop.AVC2AVI();
+                            converter.OnProgress1 += avc2avi_OnProgress1;
 
-                            avc2avi_2.TransfomeAVI_NoOSD(avc2avi, card, TimeSpan.FromMinutes(5));
+                            converter.TransfomeAVI_NoOSD(avc2avi, card, TimeSpan.FromMinutes(5));
 
                             // After conversion, each .avc part and its .grp and .idx companions
                             // are deleted.
@@ -628,9 +628,9 @@ namespace MultiPlayBack.UI
         {
             if (data.IsNVRLastTime)
             {
-                var sec = (data.Timeline.TotalDeviceData[data.uID].Last().End - data.Timeline.TotalDeviceData[data.uID].Last().Begin).TotalMinutes;
+                var minutes = (data.Timeline.TotalDeviceData[data.uID].Last().End - data.Timeline.TotalDeviceData[data.uID].Last().Begin).TotalMinutes;
 
-                if (sec >= 2)
+                if (minutes >= 2)
                 {
                     data.Timeline.TotalDeviceData[data.uID].Last().End = data.Timeline.TotalDeviceData[data.uID].Last().End.AddMinutes(-2);
                 }
@@ -815,10 +815,10 @@ namespace MultiPlayBack.UI
 
                             if (q_return.Datas.Count > 0)
                             {
-                                foreach (var aa in q_return.Datas[0].Records)
+                                foreach (var record in q_return.Datas[0].Records)
                                 {
-                                    times.Add(aa.Begin);
-                                    times.Add(aa.End);
+                                    times.Add(record.Begin);
+                                    times.Add(record.End);
                                 }
                             }
                             break;
@@ -997,9 +997,9 @@ namespace MultiPlayBack.UI
                 {
                     case PlaybackTargets.MELBETRA_Storage:
                         {
-                            foreach (var o1 in devices.GroupBy(x => new { x.IP, x.Port }))
+                            foreach (var recorder in devices.GroupBy(x => new { x.IP, x.Port }))
                             {
-                                var filter = o1.OrderBy(x => x.Channel).ToList();
+                                var filter = recorder.OrderBy(x => x.Channel).ToList();
 
                                 if (ShowNVRMode)
                                 {
@@ -1016,12 +1016,12 @@ namespace MultiPlayBack.UI
                                 }
 
 
-                                foreach (var o2 in filter)
+                                foreach (var device in filter)
                                 {
-                                    m_DB.GetPermission(o2, UserID);
-                                    if (o2.CanPlayback)
+                                    m_DB.GetPermission(device, UserID);
+                                    if (device.CanPlayback)
                                     {
-                                        m_MultiPlayBackUIData.DeviceList.Add(new MultiPlayBack.Define.IPDeviceItem(o2));
+                                        m_MultiPlayBackUIData.DeviceList.Add(new MultiPlayBack.Define.IPDeviceItem(device));
                                     }
                                 }
                             }
@@ -1447,9 +1447,9 @@ namespace MultiPlayBack.UI
                         {
                             case MultiPlayBackUIData.SelectModes.Channel:
                                 {
-                                    foreach (var aa in this.m_MultiPlayBackUIData.DeviceList)
+                                    foreach (var device in this.m_MultiPlayBackUIData.DeviceList)
                                     {
-                                        if (aa.IsSelect)
+                                        if (device.IsSelect)
                                         {
                                             MultiPlayBack.Define.TimelineControl control = new MultiPlayBack.Define.TimelineControl();
                                             control.SelectionTitleBeginLeft = m_MultiPlayBackUIData.Lang.MilestoneBar_SelectionBeginLeft;
@@ -1458,13 +1458,13 @@ namespace MultiPlayBack.UI
                                             control.SelectionTitleBeginRight = m_MultiPlayBackUIData.Lang.MilestoneBar_SelectionBeginRight;
                                             control.SelectionTitleEndRight = m_MultiPlayBackUIData.Lang.MilestoneBar_SelectionEndRight;
                                             control.SelectionTitleDurationRight = m_MultiPlayBackUIData.Lang.MilestoneBar_SelectionDurationRight;
-                                            control.DeviceName = aa.DeviceName;
+                                            control.DeviceName = device.DeviceName;
                                             control.DeviceName1 = m_MultiPlayBackUIData.Lang.MilestoneBar_Device1;
                                             control.IsShowDeviceData = true;
 
-                                            MultiPlayBack.Define.PlaybackData data = new MultiPlayBack.Define.PlaybackData(aa);
+                                            MultiPlayBack.Define.PlaybackData data = new MultiPlayBack.Define.PlaybackData(device);
                                             data.Type = MultiPlayBack.Define.PlaybackData.Types.CGI;
-                                            data.Item = aa;
+                                            data.Item = device;
                                             data.Timeline = control;
                                             data.PlaybackMode = m_MultiPlayBackUIData.SelectMode;
 
@@ -1500,9 +1500,9 @@ namespace MultiPlayBack.UI
                                 {
                                     ui_ocx.ChangeArea(MultiPlayBackControl.AreaTypes.Area1, false);
 
-                                    foreach (var zzz in this.m_MultiPlayBackUIData.NVRList)
+                                    foreach (var nvr in this.m_MultiPlayBackUIData.NVRList)
                                     {
-                                        if (zzz.IsSelect)
+                                        if (nvr.IsSelect)
                                         {
                                             MultiPlayBack.Define.TimelineControl control = new MultiPlayBack.Define.TimelineControl();
                                             control.SelectionTitleBeginLeft = m_MultiPlayBackUIData.Lang.MilestoneBar_SelectionBeginLeft;
@@ -1511,13 +1511,13 @@ namespace MultiPlayBack.UI
                                             control.SelectionTitleBeginRight = m_MultiPlayBackUIData.Lang.MilestoneBar_SelectionBeginRight;
                                             control.SelectionTitleEndRight = m_MultiPlayBackUIData.Lang.MilestoneBar_SelectionEndRight;
                                             control.SelectionTitleDurationRight = m_MultiPlayBackUIData.Lang.MilestoneBar_SelectionDurationRight;
-                                            control.DeviceName1 = zzz.DeviceName;
+                                            control.DeviceName1 = nvr.DeviceName;
                                             control.IsShowTotalData = true;
                                             control.IsShowTimeGrid = true;
                                             control.IsShowDeviceData = false;
 
-                                            MultiPlayBack.Define.PlaybackData data = new MultiPlayBack.Define.PlaybackData(zzz);
-                                            data.Item = zzz;
+                                            MultiPlayBack.Define.PlaybackData data = new MultiPlayBack.Define.PlaybackData(nvr);
+                                            data.Item = nvr;
                                             data.Timeline = control;
                                             data.PlaybackMode = m_MultiPlayBackUIData.SelectMode;
 
@@ -1554,9 +1554,9 @@ namespace MultiPlayBack.UI
 
                 case PlaybackTargets.CMS_Record:
                     {
-                        foreach (var aa in this.m_MultiPlayBackUIData.DeviceList.Where(x => x.IsSelect))
+                        foreach (var device in this.m_MultiPlayBackUIData.DeviceList.Where(x => x.IsSelect))
                         {
-                            if (aa.IsSelect)
+                            if (device.IsSelect)
                             {
                                 MultiPlayBack.Define.TimelineControl control = new MultiPlayBack.Define.TimelineControl();
                                 control.SelectionTitleBeginLeft = m_MultiPlayBackUIData.Lang.MilestoneBar_SelectionBeginLeft;
@@ -1565,13 +1565,13 @@ namespace MultiPlayBack.UI
                                 control.SelectionTitleBeginRight = m_MultiPlayBackUIData.Lang.MilestoneBar_SelectionBeginRight;
                                 control.SelectionTitleEndRight = m_MultiPlayBackUIData.Lang.MilestoneBar_SelectionEndRight;
                                 control.SelectionTitleDurationRight = m_MultiPlayBackUIData.Lang.MilestoneBar_SelectionDurationRight;
-                                control.DeviceName = aa.DeviceName;
+                                control.DeviceName = device.DeviceName;
                                 control.DeviceName1 = m_MultiPlayBackUIData.Lang.MilestoneBar_Device1;
                                 control.IsShowDeviceData = true;
 
-                                MultiPlayBack.Define.PlaybackData data = new MultiPlayBack.Define.PlaybackData(aa);
+                                MultiPlayBack.Define.PlaybackData data = new MultiPlayBack.Define.PlaybackData(device);
                                 data.Type = MultiPlayBack.Define.PlaybackData.Types.CGI_Record;
-                                data.Item = aa;
+                                data.Item = device;
                                 data.Timeline = control;
                                 data.PlaybackMode = m_MultiPlayBackUIData.SelectMode;
 
@@ -1651,13 +1651,13 @@ namespace MultiPlayBack.UI
         /// </summary>
         private void Seek(DateTime datetime, Boolean checkplay = true)
         {
-            Boolean flag = false;
+            Boolean isPlaying = false;
             if (checkplay)
             {
-                flag = CheckAllPlay();
+                isPlaying = CheckAllPlay();
             }
 
-            if (flag | !checkplay)
+            if (isPlaying | !checkplay)
             {
                 if (m_Thread_Seek == null)
                 {
@@ -1840,13 +1840,13 @@ namespace MultiPlayBack.UI
             {
                 m_MultiPlayBackUIData.IsSearchNVR = true;
 
-                DateTime cccx = data.Timeline.CurrentDateTime.AddSeconds(15);
-                DateTime ccca = data.Timeline.CurrentDateTime.AddSeconds(-15);
+                DateTime latest = data.Timeline.CurrentDateTime.AddSeconds(15);
+                DateTime earliest = data.Timeline.CurrentDateTime.AddSeconds(-15);
 
                 // m_TemplateSeekTimePause is set only by the Pause button. For example, paused at
                 // 12:00:00 and now at 12:00:20 is outside ±15 s, so a seek is done instead of a
                 // resume.
-                if (m_TemplateSeekTimePause > cccx || m_TemplateSeekTimePause < ccca)
+                if (m_TemplateSeekTimePause > latest || m_TemplateSeekTimePause < earliest)
                 {
                     Seek(data.Timeline.CurrentDateTime, false);
                 }
@@ -1943,9 +1943,9 @@ namespace MultiPlayBack.UI
                     ui_ocx.Stop(data);
                 }
 
-                foreach (var aa in m_MultiPlayBackUIData.DeviceList)
+                foreach (var device in m_MultiPlayBackUIData.DeviceList)
                 {
-                    aa.SelectType = aa.IsSelect ? IPDeviceItem.SelectTypes.ListViewSelect : IPDeviceItem.SelectTypes.None;
+                    device.SelectType = device.IsSelect ? IPDeviceItem.SelectTypes.ListViewSelect : IPDeviceItem.SelectTypes.None;
                 }
             }
         }
@@ -1959,26 +1959,26 @@ namespace MultiPlayBack.UI
         /// </summary>
         public Boolean IsRecordEnd(MultiPlayBack.Define.PlaybackData data)
         {
-            Boolean flag1 = true;
+            Boolean isEnd = true;
             switch (data.Type)
             {
                 case MultiPlayBack.Define.PlaybackData.Types.CGI_Record:
                     {
                         if (!data.Timeline.TotalDeviceData.ContainsKey(data.Timeline.Index))
                         {
-                            flag1 = true;
+                            isEnd = true;
                         }
                         else if (!m_ManagerPlayback.ContainsKey(data.Timeline.Index))
                         {
-                            flag1 = true;
+                            isEnd = true;
                         }
                         else if (data.Timeline.TotalDeviceData[data.Timeline.Index].Count > 0)
                         {
-                            flag1 = data.Timeline.TotalDeviceData[data.Timeline.Index].Last().End <= data.Timeline.CurrentDateTime;
+                            isEnd = data.Timeline.TotalDeviceData[data.Timeline.Index].Last().End <= data.Timeline.CurrentDateTime;
                         }
                         else
                         {
-                            flag1 = true;
+                            isEnd = true;
                         }
 
                         break;
@@ -1991,21 +1991,21 @@ namespace MultiPlayBack.UI
                                 {
                                     if (!data.Timeline.TotalDeviceData.ContainsKey(data.Timeline.Index))
                                     {
-                                        flag1 = true;
+                                        isEnd = true;
                                     }
                                     else if (!m_ManagerPlayback.ContainsKey(data.Timeline.Index))
                                     {
-                                        flag1 = true;
+                                        isEnd = true;
                                     }
                                     else
                                     {
                                         if (data.Timeline.TotalDeviceData[data.Timeline.Index].Count > 0)
                                         {
-                                            flag1 = data.Timeline.TotalDeviceData[data.Timeline.Index].Last().End <= data.Timeline.CurrentDateTime;
+                                            isEnd = data.Timeline.TotalDeviceData[data.Timeline.Index].Last().End <= data.Timeline.CurrentDateTime;
                                         }
                                         else
                                         {
-                                            flag1 = true;
+                                            isEnd = true;
                                         }
                                     }
 
@@ -2013,7 +2013,7 @@ namespace MultiPlayBack.UI
                                 }
                             case MultiPlayBack.UIData.MultiPlayBackUIData.SelectModes.NVR:
                                 {
-                                    flag1 = data.Timeline.TotalDeviceData.Max() <= data.Timeline.CurrentDateTime;
+                                    isEnd = data.Timeline.TotalDeviceData.Max() <= data.Timeline.CurrentDateTime;
 
                                     break;
                                 }
@@ -2022,12 +2022,12 @@ namespace MultiPlayBack.UI
                     }
                 case MultiPlayBack.Define.PlaybackData.Types.Download:
                     {
-                        flag1 = false;
+                        isEnd = false;
                         if (data.DataLoad == 100)
                         {
                             if (data.PayLoad == 100)
                             {
-                                flag1 = true;
+                                isEnd = true;
                             }
                             else if (data.PayLoad == 99)
                             {
@@ -2035,14 +2035,14 @@ namespace MultiPlayBack.UI
                                 {
                                     if (data.Timeline.CurrentDateTime >= data.Timeline.SelectEnd)
                                     {
-                                        flag1 = true;
+                                        isEnd = true;
                                     }
                                 }
                                 else
                                 {
                                     if (data.Timeline.CurrentDateTime >= data.Timeline.TotalDeviceData[data.Timeline.Index].Last().End)
                                     {
-                                        flag1 = true;
+                                        isEnd = true;
                                     }
                                 }
                             }
@@ -2054,7 +2054,7 @@ namespace MultiPlayBack.UI
 
 
 
-            return flag1;
+            return isEnd;
         }
 
 
@@ -2398,9 +2398,9 @@ namespace MultiPlayBack.UI
             if (m_MultiPlayBackUIData.ShowTimeSpan.ContainsKey(data))
             {
                 TimeSpan ts = m_MultiPlayBackUIData.ShowTimeSpan[data];
-                foreach (var dataa in m_MultiPlayBackUIData.TimelineList)
+                foreach (var timeline in m_MultiPlayBackUIData.TimelineList)
                 {
-                    dataa.ShowDuration = ts;
+                    timeline.ShowDuration = ts;
                 }
 
                 if (m_MultiPlayBackUIData.MilestoneScales.ContainsKey(ts))
