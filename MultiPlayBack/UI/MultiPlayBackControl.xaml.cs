@@ -111,9 +111,7 @@ namespace MultiPlayBack.UI
                     System.Diagnostics.Trace.WriteLine(ex.StackTrace);
                 }
             }
-            var now = DateTime.Now;
-            var ticks = now.Ticks;
-            var remoteplaybackfolder_sub = string.Format("{0}{1}/", remoteplaybackfolder, ticks);
+            var remoteplaybackfolder_sub = string.Format("{0}{1}/", remoteplaybackfolder, DateTime.Now.Ticks);
 
             source = new QMediaElement_Interop.CQPlaybackSource();
             source_fos = null;
@@ -464,9 +462,7 @@ namespace MultiPlayBack.UI
         }
         public int Close(PlaybackData data, bool sync = false)
         {
-            int code = Internal_Close(data, sync);
-
-            return code;
+            return Internal_Close(data, sync);
         }
         /// <summary>
         /// Stop resets the direction to Forward before closing, so a later Open starts forward.
@@ -474,8 +470,7 @@ namespace MultiPlayBack.UI
         public int Stop(PlaybackData data)
         {
             data.PlayDirection = PlaybackData.PlayDirections.Forward;
-            int code = Internal_Close(data);
-            return code;
+            return Internal_Close(data);
         }
         public int Rewind(PlaybackData data)
         {

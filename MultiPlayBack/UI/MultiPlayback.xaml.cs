@@ -373,11 +373,11 @@ namespace MultiPlayBack.UI
                     for (Int32 i = 0; i < m_CurrentExportData.DeviceList.Count; i++)
                     {
                         OpenData data = new OpenData();
-                        data.ip = ((IPDevice)m_CurrentExportData.DeviceList[i]).IP;
-                        data.port = ((IPDevice)m_CurrentExportData.DeviceList[i]).Port;
-                        data.account = ((IPDevice)m_CurrentExportData.DeviceList[i]).Account;
-                        data.password = ((IPDevice)m_CurrentExportData.DeviceList[i]).Password;
-                        data.channel = ((IPDevice)m_CurrentExportData.DeviceList[i]).Channel;
+                        data.ip = m_CurrentExportData.DeviceList[i].IP;
+                        data.port = m_CurrentExportData.DeviceList[i].Port;
+                        data.account = m_CurrentExportData.DeviceList[i].Account;
+                        data.password = m_CurrentExportData.DeviceList[i].Password;
+                        data.channel = m_CurrentExportData.DeviceList[i].Channel;
                         data.begin_time = new SYSTEMTIME(m_CurrentExportData.Begin, true);
                         data.end_time = new SYSTEMTIME(m_CurrentExportData.End, true);
                         data.width = w;
@@ -1683,7 +1683,7 @@ namespace MultiPlayBack.UI
             MilestoneBar control = sender as MilestoneBar;
             if (control != null)
             {
-                TimelineControl data = (control as FrameworkElement).DataContext as TimelineControl;
+                TimelineControl data = control.DataContext as TimelineControl;
                 if (data != null)
                 {
                     if (m_TemplateSeekTime != data.CurrentDateTime)
@@ -2069,7 +2069,7 @@ namespace MultiPlayBack.UI
             MilestoneBar control = sender as MilestoneBar;
             if (control != null)
             {
-                TimelineControl data = (control as FrameworkElement).DataContext as TimelineControl;
+                TimelineControl data = control.DataContext as TimelineControl;
                 if (data != null)
                 {
                     data.TemplateSeekTime = data.CurrentDateTime;
@@ -2094,7 +2094,7 @@ namespace MultiPlayBack.UI
             MilestoneBar control = sender as MilestoneBar;
             if (control != null)
             {
-                TimelineControl data = (control as FrameworkElement).DataContext as TimelineControl;
+                TimelineControl data = control.DataContext as TimelineControl;
                 if (data != null)
                 {
                     if (data.IsShowSelectRange)
@@ -2448,7 +2448,7 @@ namespace MultiPlayBack.UI
             MilestoneBar control = sender as MilestoneBar;
             if (control != null)
             {
-                return data = (control as FrameworkElement).DataContext as TimelineControl;
+                return data = control.DataContext as TimelineControl;
             }
             return data;
         }
@@ -2473,7 +2473,7 @@ namespace MultiPlayBack.UI
             MilestoneBar control = sender as MilestoneBar;
             if (control != null)
             {
-                TimelineControl data = (control as FrameworkElement).DataContext as TimelineControl;
+                TimelineControl data = control.DataContext as TimelineControl;
 
                 foreach (var playback in m_ManagerPlayback.Values)
                 {
