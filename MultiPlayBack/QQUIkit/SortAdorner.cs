@@ -5,7 +5,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Xml.Serialization;
 using System.ComponentModel;
-using EagleEyesPlayback;
 using System.Windows.Forms.Integration;
 
 namespace QQUIkit

@@ -52,13 +52,3 @@ namespace EagleEyesPlayback_Interop.SDK
         public SYSTEMTIME end_time;
     }
 }
-
-namespace EagleEyesPlayback
-{
-    /// <summary>
-    /// The player's own namespace, imported by QQUIkit/SortAdorner.cs; nothing of it is called.
-    /// </summary>
-    public static class PlaybackInfo
-    {
-    }
-}
