@@ -59,14 +59,13 @@ namespace PlaybackSkin
             // Only whether a format is set matters; the format text itself is never applied.
             if (!string.IsNullOrEmpty(AutoToolTipFormat))
             {
-                // This holds ticks, not milliseconds.
-                double milliseconds = (EndTime.Ticks - StartTime.Ticks);
-                if (milliseconds > 0)
+                double ticks = (EndTime.Ticks - StartTime.Ticks);
+                if (ticks > 0)
                 {
                     // Value is a percentage of the range. Over one hour, a Value of 25 gives 15
                     // minutes after StartTime.
-                    milliseconds = milliseconds / 100 * Value;
-                    DateTime dd = StartTime.AddTicks((long)milliseconds);
+                    ticks = ticks / 100 * Value;
+                    DateTime dd = StartTime.AddTicks((long)ticks);
 
                     AutoToolTip.Content = dd.ToString("HH:mm:ss");
                 }

@@ -33,13 +33,13 @@ namespace PlaybackSkin
         protected override void Caulate(Point data)
         {
             base.Caulate(data);
-            double milliseconds = (EndTime.Ticks - StartTime.Ticks);
-            if (milliseconds > 0)
+            double ticks = (EndTime.Ticks - StartTime.Ticks);
+            if (ticks > 0)
             {
                 // Value is a percentage of the range. Over one hour, a Value of 50 shows the time
                 // 30 minutes after StartTime.
-                milliseconds = milliseconds / 100 * Value;
-                DateTime dd = StartTime.AddTicks((long)milliseconds);
+                ticks = ticks / 100 * Value;
+                DateTime dd = StartTime.AddTicks((long)ticks);
                 UpdateThumbTip(dd.ToString("HH:mm:ss"));
             }
             else
