@@ -29,18 +29,17 @@ namespace PlaybackSkin
 
         protected override Size ArrangeOverride(Size finalSize)
         {
-            DependencyObject obj = VisualTreeHelper.GetParent(this);
-            if (obj != null)
+            DependencyObject parent = VisualTreeHelper.GetParent(this);
+            if (parent != null)
             {
-                FrameworkElement element = obj as FrameworkElement;
+                FrameworkElement element = parent as FrameworkElement;
                 // Placement follows the adorned element's TranslateTransform; with no such
                 // transform the child is not arranged here.
                 TranslateTransform tt = AdornedElement.RenderTransform as TranslateTransform;
                 if (tt != null)
                 {
-                    var t = Orientation;
                     double offset;
-                    switch (t)
+                    switch (Orientation)
                     {
                         case Orientation.Horizontal:
                             // This centres the child on the adorner. For example, a child 80 wide
