@@ -135,16 +135,16 @@ new FrameworkPropertyMetadata(DateTime.MinValue, FrameworkPropertyMetadataOption
         /// </summary>
         private static void CurrentTimePropertyChange(DependencyObject org, DependencyPropertyChangedEventArgs args)
         {
-            QTimerPicker1 obj = (org as QTimerPicker1);
-            obj.UpdateCurrentTime();
+            QTimerPicker1 picker = (org as QTimerPicker1);
+            picker.UpdateCurrentTime();
             RoutedEventArgs e = new RoutedEventArgs(TimeChangedEvent);
-            obj.RaiseEvent(e);
+            picker.RaiseEvent(e);
 
-            if (obj.m_IsEnter)
+            if (picker.m_IsEnter)
             {
                 RoutedEventArgs e2 = new RoutedEventArgs(EnterEvent);
-                obj.RaiseEvent(e2);
-                obj.m_IsEnter = false;
+                picker.RaiseEvent(e2);
+                picker.m_IsEnter = false;
             }
 
         }
@@ -155,10 +155,10 @@ new FrameworkPropertyMetadata(DateTime.MinValue, FrameworkPropertyMetadataOption
         /// </summary>
         private static void MaxDateTimePropertyChange(DependencyObject org, DependencyPropertyChangedEventArgs args)
         {
-            QTimerPicker1 obj = (org as QTimerPicker1);
-            if (obj.CurrentTime > obj.MaxDateTime)
+            QTimerPicker1 picker = (org as QTimerPicker1);
+            if (picker.CurrentTime > picker.MaxDateTime)
             {
-                obj.CurrentTime = obj.MaxDateTime;
+                picker.CurrentTime = picker.MaxDateTime;
             }
         }
 
@@ -167,10 +167,10 @@ new FrameworkPropertyMetadata(DateTime.MinValue, FrameworkPropertyMetadataOption
         /// </summary>
         private static void MinDateTimePropertyChange(DependencyObject org, DependencyPropertyChangedEventArgs args)
         {
-            QTimerPicker1 obj = (org as QTimerPicker1);
-            if (obj.CurrentTime < obj.MinDateTime)
+            QTimerPicker1 picker = (org as QTimerPicker1);
+            if (picker.CurrentTime < picker.MinDateTime)
             {
-                obj.CurrentTime = obj.MinDateTime;
+                picker.CurrentTime = picker.MinDateTime;
             }
         }
 
