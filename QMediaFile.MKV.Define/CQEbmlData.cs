@@ -89,12 +89,12 @@ namespace QMediaFile.MKV.Define
         {
             Size = data;
             // ID is counted as one byte per dash-separated part. For example "1A-45" counts as 2.
-            var ss=  ID.Split(new string[] { "-" },
+            var idParts=  ID.Split(new string[] { "-" },
                                                          StringSplitOptions.RemoveEmptyEntries);
             var count = ForceSizeCount > 0 ? ForceSizeCount : GetSizeCount(Size);
             // Whole element is data plus ID bytes plus length width. For example a 2-part ID with
             // 200 data bytes gives 200 + 2 + 2 = 204.
-            RealSize = data + (UInt64)ss.Length + (UInt64)count; }
+            RealSize = data + (UInt64)idParts.Length + (UInt64)count; }
 
         public override string ToString()
         {
