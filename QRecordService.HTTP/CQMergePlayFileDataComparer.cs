@@ -1,8 +1,6 @@
 using QCommon;
 using QMediaFile;
-using QRecordDefine;
 using QRecordService.Define;
-using QRecordService.Service;
 using QRecordUIDB.Define;
 using System;
 using System.Collections.Generic;

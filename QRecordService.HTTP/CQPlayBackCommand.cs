@@ -1,4 +1,3 @@
-using QCommon.WebService;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,4 +1,3 @@
-using QCommon.WebService;
 using QMediaFile;
 using QRecordService.Define;
 using System;
@@ -9,7 +8,6 @@ using System.Xml.XPath;
 using System.Xml.Schema;
 using QCommon;
 using QRecordUIDB.Define;
-using QRecordDefine;
 
 namespace QRecordService.HTTP
 {
